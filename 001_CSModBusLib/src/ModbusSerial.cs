@@ -1,0 +1,283 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text;
+
+namespace CS_ModBusLib
+{
+    public class ModbusSerial
+    {
+        public const ushort PRODOFFSET_BASIC = 60000;
+        public const ushort MOD_ADR_SERIAL = 0;
+        public const ushort MOD_ADR_SERIAL_PROD = PRODOFFSET_BASIC + 0;
+        public const ushort MOD_ADR_SW_VERSION = 2;
+        public const ushort MOD_ADR_HW_VERSION = 4;
+        public const ushort MOD_ADR_HW_VERSION_PROD = PRODOFFSET_BASIC + 8;
+        public const ushort MOD_ADR_PRODUCTION_CODE = 6;
+        public const ushort MOD_ADR_PRODUCTION_CODE_PROD = PRODOFFSET_BASIC + 12;
+        public const ushort MOD_ADR_PRODUCTION_DATE = 8;
+        public const ushort MOD_ADR_PRODUCTION_DATE_PROD = PRODOFFSET_BASIC + 16;
+        public const ushort MOD_ADR_FACTORY = 64444;
+        public const ushort MOD_ADR_RESET_DEV = 64448;
+        public const ushort MOD_ADR_RESET_DEV_TO_BOOT = 64452;
+
+        protected Modbus.Device.ModbusMaster _mMaster = null;
+        protected byte _slaveId = 1;
+        private eMbWordOrder _WordOrder = eMbWordOrder.CDAB;
+
+        public ModbusSerial()
+        {
+        }
+        public ModbusSerial(Modbus.Device.ModbusMaster mMaster, byte Id = 1)
+        {
+            _mMaster = mMaster;
+            _slaveId = Id;
+        }
+        public Modbus.Device.ModbusMaster MBMaster
+        {
+            get { return _mMaster; }
+            set { _mMaster = value; }
+        }
+        //从机ID
+        public byte SlaveId
+        {
+            get { return _slaveId; }
+            set { _slaveId = value; }
+        }
+        //浮点数根据字节序类型
+        public eMbWordOrder WordOrder
+        {
+            get { return _WordOrder; }
+            set { _WordOrder = value; }
+        }
+
+
+        /// <summary>
+        /// All three fields overlay the same four bytes. On a little-endian host, ushortVal0 holds
+        /// the low 16 bits of dwordVal and floatVal, and ushortVal1 holds the high 16 bits.
+        /// </summary>
+        [StructLayout(LayoutKind.Explicit)]
+        public struct FLOAT_UNION
+        {
+            [FieldOffset(0)]
+            public UInt16 ushortVal0;
+
+            [FieldOffset(2)]
+            public UInt16 ushortVal1;
+
+            [FieldOffset(0)]
+            public UInt32 dwordVal;
+
+            [FieldOffset(0)]
+            public float floatVal;
+        }
+
+        /// <summary>
+        /// Reads two registers starting at index and advances index by 2. The caller must make sure
+        /// dat holds index+1. With CDAB the first register is the low word: 1.0f (0x3F800000)
+        /// arrives as [0x0000, 0x3F80]. Any other order expects [0x3F80, 0x0000].
+        /// </summary>
+        public float RdFloat(UInt16[] dat, ref int index)
+        {
+            FLOAT_UNION tx;
+            tx = new FLOAT_UNION();
+            if (_WordOrder == eMbWordOrder.CDAB)
+            {
+                tx.ushortVal0 = dat[index++];
+                tx.ushortVal1 = dat[index++];
+            }
+            else
+            {
+                tx.ushortVal1 = dat[index++];
+                tx.ushortVal0 = dat[index++];
+            }
+            return tx.floatVal;
+        }
+        /// <summary>
+        /// Mirror of RdFloat. It writes two registers at index and advances index by 2, so buf
+        /// needs room for both.
+        /// </summary>
+        public void WrFloat(ref UInt16[] buf, ref int index, float dat)
+        {
+            FLOAT_UNION tx;
+            tx = new FLOAT_UNION();
+            tx.floatVal = dat;
+            if (_WordOrder == eMbWordOrder.CDAB)
+            {
+                buf[index++] = tx.ushortVal0;
+                buf[index++] = tx.ushortVal1;
+            }
+            else
+            {
+                buf[index++] = tx.ushortVal1;
+                buf[index++] = tx.ushortVal0;
+            }
+        }
+        /// <summary>
+        /// Same word handling as RdFloat, returned as an unsigned 32-bit value.
+        /// </summary>
+        public UInt32 RdU32(UInt16[] dat, ref int index)
+        {
+            FLOAT_UNION tx;
+            tx = new FLOAT_UNION();
+            if (_WordOrder == eMbWordOrder.CDAB)
+            {
+                tx.ushortVal0 = dat[index++];
+                tx.ushortVal1 = dat[index++];
+            }
+            else
+            {
+                tx.ushortVal1 = dat[index++];
+                tx.ushortVal0 = dat[index++];
+            }
+            return tx.dwordVal;
+        }
+        public void WrU32(ref UInt16[] buf, ref int index, UInt32 dat)
+        {
+            FLOAT_UNION tx;
+            tx = new FLOAT_UNION();
+            tx.dwordVal = dat;
+            if (_WordOrder == eMbWordOrder.CDAB)
+            {
+                buf[index++] = tx.ushortVal0;
+                buf[index++] = tx.ushortVal1;
+            }
+            else
+            {
+                buf[index++] = tx.ushortVal1;
+                buf[index++] = tx.ushortVal0;
+            }
+        }
+        /// <summary>
+        /// Packs UTF-8 bytes two per register with the first byte in the high half. There is always
+        /// one extra register. For an even byte count it is a zero terminator: "ab" gives [0x6162,
+        /// 0x0000], and an empty string gives [0x0000]. For an odd count it holds the last byte
+        /// with a zero low half: "abc" gives [0x6162, 0x6300].
+        /// </summary>
+        public UInt16[] StringToRegister(string dat)
+        {
+            UInt16[] ret;
+            int i;
+            byte[] ox = System.Text.Encoding.UTF8.GetBytes(dat);
+            ret = new ushort[(ox.Length >> 1) + 1];
+            for (i = 0; i < (ret.Length - 1); i++)
+            {
+                ret[i] = (UInt16)((ox[(i << 1) + 0] << 8) | ox[(i << 1) + 1]);
+            }
+            if ((ox.Length & 0x01) == 0x01)
+            {
+                ret[i] = (UInt16)((ox[(i << 1) + 0] << 8));
+            }
+            else
+            {
+                ret[i] = 0;
+            }
+            return ret;
+        }
+        public string RegisterToString(UInt16[] dat)
+        {
+            string oRet = "";
+            List<byte> oStr = new List<byte>();
+            foreach (UInt16 oVal in dat)
+            {
+                oStr.Add((byte)(oVal >> 8));
+                oStr.Add((byte)oVal);
+            }
+            // A zero first byte is treated as an empty text and returns "".
+            if (oStr[0] != 0)
+            {
+                oRet = System.Text.Encoding.UTF8.GetString(oStr.ToArray());
+                // The text ends at the first NUL, which drops the terminator or padding that
+                // StringToRegister adds.
+                int oEnd = oRet.IndexOf("\0");
+                if (oEnd >= 0)
+                {
+                    oRet = oRet.Substring(0, oEnd);
+                }
+            }
+            return oRet;
+        }
+        public void WriteMultipleRegisters(UInt16 startAddress, UInt16[] data)
+        {
+            _mMaster.WriteMultipleRegisters(_slaveId, startAddress, data);
+        }
+        public UInt16[] ReadHoldingRegisters(UInt16 startAddress, UInt16 num)
+        {
+            return _mMaster.ReadHoldingRegisters(_slaveId, startAddress, num);
+        }
+        public bool[] ReadCoils(UInt16 startAddress, UInt16 numberOfPoints)
+        {
+            return _mMaster.ReadCoils(_slaveId, startAddress, numberOfPoints);
+        }
+        public void WriteMultipleCoils(UInt16 startAddress, bool[] data)
+        {
+            _mMaster.WriteMultipleCoils(_slaveId, startAddress, data);
+        }
+        /// <summary>
+        /// Reads the two registers at adr and decodes them in the current WordOrder.
+        /// </summary>
+        public float getFloat(UInt16 adr)
+        {
+            int oIndex = 0;
+            return RdFloat(ReadHoldingRegisters(adr, 2), ref oIndex);
+        }
+        public void setFloat(UInt16 adr, float val)
+        {
+            int oIndex = 0;
+            UInt16[] oDat = new UInt16[2];
+            WrFloat(ref oDat, ref oIndex, val);
+            WriteMultipleRegisters(adr, oDat);
+        }
+        public UInt32 getU32(UInt16 adr)
+        {
+            int oIndex = 0;
+            return RdU32(ReadHoldingRegisters(adr, 2), ref oIndex);
+        }
+        public void setU32(UInt16 adr, UInt32 val)
+        {
+            int oIndex = 0;
+            UInt16[] oDat = new UInt16[2];
+            WrU32(ref oDat, ref oIndex, val);
+            WriteMultipleRegisters(adr, oDat);
+        }
+        /// <summary>
+        /// Uses the multiple-register write with a single register, not a single-register write.
+        /// </summary>
+        public void setU16(UInt16 adr, UInt16 dat)
+        {
+            UInt16[] oDat = new UInt16[1];
+            oDat[0] = dat;
+            WriteMultipleRegisters(adr, oDat);
+        }
+        public UInt16 getU16(UInt16 adr)
+        {
+            return ReadHoldingRegisters(adr, 1)[0];
+        }
+        /// <summary>
+        /// The block is four registers, low word first, regardless of WordOrder. The first two
+        /// carry the low 32 bits of value and the last two a check value. Only the low 32 bits of
+        /// value and of the check value are sent.
+        /// </summary>
+        public void writeSecureRegister(UInt16 adr, UInt64 value)
+        {
+            // '+' binds tighter than '^', so this is ((adr<<16)+adr) ^ 0xAA5555AA ^ value. For
+            // adr=2 and value=1 it gives 0x20002 ^ 0xAA5555AA ^ 1 = 0xAA5755A9. The registers sent
+            // are then [0x0001, 0x0000, 0x55A9, 0xAA57].
+            UInt64 KEY = (UInt64)(adr << 16) + adr ^ 0xAA5555AA ^ value;
+            UInt16[] data = new UInt16[4];
+            data[0] = (UInt16)((value) & 0xFFFF);
+            data[1] = (UInt16)((value >> 16) & 0xFFFF);
+            data[2] = (UInt16)((KEY) & 0xFFFF);
+            data[3] = (UInt16)((KEY >> 16) & 0xFFFF);
+            WriteMultipleRegisters(adr, data);
+        }
+        public void setSecureFloat(UInt16 adr, float val)
+        {
+            // Sends the raw IEEE-754 bit pattern of the float, for example 1.0f as 0x3F800000, not
+            // a converted number.
+            UInt64 value = BitConverter.ToUInt32(BitConverter.GetBytes(val), 0);
+            writeSecureRegister(adr, value);
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using System.Windows;
+using Utilities;
+using Common;
+using System.Security.Cryptography;
+using OxyPlot;
+using OxyPlot.Series;
+using OxyPlot.Axes;
+using VA500_ModbusLib;
+
+namespace VA500Config.View
+{
+  /// <summary>
+  /// Interaction logic for ChartView.xaml
+  /// </summary>
+  public partial class ChartView : Window
+  {
+    public ChartView(object reference, object sensor)
+    {
+      InitializeComponent();
+      // The reference and sensor reach ChartVM untyped, exactly as the caller passed them.
+      DataContext = new ChartVM(reference, sensor);
+    }
+  }
+}
