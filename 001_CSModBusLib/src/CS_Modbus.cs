@@ -4,9 +4,9 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 
-namespace CS_ModBusLib
+namespace ModbusLib
 {
-    public class ModbusSerial
+    public class CS_Modbus
     {
         public const ushort PRODOFFSET_BASIC = 60000;
         public const ushort MOD_ADR_SERIAL = 0;
@@ -21,20 +21,27 @@ namespace CS_ModBusLib
         public const ushort MOD_ADR_FACTORY = 64444;
         public const ushort MOD_ADR_RESET_DEV = 64448;
         public const ushort MOD_ADR_RESET_DEV_TO_BOOT = 64452;
+        public const ushort MOD_ADR_CODESIGNATURE = 65000;
+        public const ushort MOD_ADR_CODESIG_APP = 0x10;
+        public const ushort MOD_ADR_ERASEExtFLASH = 3498;
+        public const ushort MOD_ADR_WriteExtFLASH = 3500;
+        public const ushort MOD_ADR_Write_FLASH = 61068;
+        // The external erase answers only after about a minute.
+        public const int ERASE_EXT_FLASH_TO = 70000;
 
-        protected Modbus.Device.ModbusMaster _mMaster = null;
+        protected NModbus.IModbusMaster _mMaster = null;
         protected byte _slaveId = 1;
         private eMbWordOrder _WordOrder = eMbWordOrder.CDAB;
 
-        public ModbusSerial()
+        public CS_Modbus()
         {
         }
-        public ModbusSerial(Modbus.Device.ModbusMaster mMaster, byte Id = 1)
+        public CS_Modbus(NModbus.IModbusMaster mMaster, byte Id = 1)
         {
             _mMaster = mMaster;
             _slaveId = Id;
         }
-        public Modbus.Device.ModbusMaster MBMaster
+        public NModbus.IModbusMaster MBMaster
         {
             get { return _mMaster; }
             set { _mMaster = value; }
@@ -278,6 +285,191 @@ namespace CS_ModBusLib
             // a converted number.
             UInt64 value = BitConverter.ToUInt32(BitConverter.GetBytes(val), 0);
             writeSecureRegister(adr, value);
+        }
+            public void WriteSingleCoil(UInt16 coilAddress, bool value)
+        {
+            _mMaster.WriteSingleCoil(_slaveId, coilAddress, value);
+        }
+        public string MBDataToString(UInt16[] dat)
+        {
+            return RegisterToString(dat);
+        }
+        public UInt16[] StringToMBData(string dat)
+        {
+            return StringToRegister(dat);
+        }
+        /// <summary>
+        /// Unix seconds (UTC) to DateTime, as ProgramFile reads its pack date.
+        /// </summary>
+        public DateTime ToCSharpTime(UInt64 unixTime)
+        {
+            return (new DateTime(1970, 1, 1)).AddSeconds(unixTime);
+        }
+        public UInt64 ToUnixtime(DateTime date)
+        {
+            return (UInt64)(date - new DateTime(1970, 1, 1)).TotalSeconds;
+        }
+        /// <summary>
+        /// Two registers read as one U32 in WordOrder: high word major, low word minor ("1.05").
+        /// </summary>
+        public string ToVersionString(UInt16[] dat)
+        {
+            int oIndex = 0;
+            UInt32 version = RdU32(dat, ref oIndex);
+            return (version >> 16).ToString() + "." + (version & 0xffff).ToString("D2");
+        }
+        public UInt64 VersionStringToUlong(string version)
+        {
+            string[] parts = version.Split('.');
+            return (UInt64)((UInt32.Parse(parts[0]) << 16) | UInt32.Parse(parts[1]));
+        }
+        public string getSerial()
+        {
+            return getU32(MOD_ADR_SERIAL).ToString();
+        }
+        /// <summary>
+        /// Secure write of the serial number to MOD_ADR_FACTORY; its complement leaves factory mode.
+        /// </summary>
+        public void setFactoryMode()
+        {
+            writeSecureRegister(MOD_ADR_FACTORY, Convert.ToUInt64(getSerial()));
+        }
+        /// <summary>
+        /// The device restarts at once, so a missing or refused reply is expected.
+        /// </summary>
+        public void resetDevice()
+        {
+            try
+            {
+                writeSecureRegister(MOD_ADR_RESET_DEV, 0);
+            }
+            catch (System.InvalidOperationException) { }
+            catch (System.TimeoutException) { }
+        }
+        public UInt32 GetCodeSignature()
+        {
+            return getU32(MOD_ADR_CODESIGNATURE);
+        }
+        public UInt32 GetCodeSignatureApp()
+        {
+            return getU32(MOD_ADR_CODESIG_APP);
+        }
+        /// <summary>
+        /// [U32 address, data] to the internal flash.
+        /// </summary>
+        public void WriteFlash(UInt32 address, UInt16[] data)
+        {
+            WriteMultipleRegisters(MOD_ADR_Write_FLASH, AddressFrame(address, data));
+        }
+        public void WriteExtFlash(UInt32 address, UInt16[] data)
+        {
+            WriteMultipleRegisters(MOD_ADR_WriteExtFLASH, AddressFrame(address, data));
+        }
+        private UInt16[] AddressFrame(UInt32 address, UInt16[] data)
+        {
+            int oIndex = 0;
+            UInt16[] oDat = new UInt16[data.Length + 2];
+            WrU32(ref oDat, ref oIndex, address);
+            Array.Copy(data, 0, oDat, 2, data.Length);
+            return oDat;
+        }
+        public void EraseExtFlash(UInt32 address, UInt32 count)
+        {
+            int oIndex = 0;
+            UInt16[] oDat = new UInt16[4];
+            WrU32(ref oDat, ref oIndex, address);
+            WrU32(ref oDat, ref oIndex, count);
+            int readTimeout = _mMaster.Transport.ReadTimeout;
+            _mMaster.Transport.ReadTimeout = ERASE_EXT_FLASH_TO;
+            try
+            {
+                WriteMultipleRegisters(MOD_ADR_ERASEExtFLASH, oDat);
+            }
+            finally
+            {
+                _mMaster.Transport.ReadTimeout = readTimeout;
+            }
+        }
+        /// <summary>
+        /// 0 while the device answers a short read, 1 while it does not. Never throws.
+        /// </summary>
+        public int GetStatusConn()
+        {
+            try
+            {
+                ReadHoldingRegisters(MOD_ADR_SERIAL, 1);
+                return 0;
+            }
+            catch (Exception)
+            {
+                return 1;
+            }
+        }
+    }
+
+    public enum eMbWordOrder
+    {
+        CDAB = 0xCDAB,
+        ABCD = 0xABCD,
+        MbWordOrder_0xCDAB = CDAB,
+        MbWordOrder_0xABCD = ABCD,
+        MB_WORDORDER_LITTLEENDIAN = CDAB
+    }
+
+    /// <summary>
+    /// A message with its own function code: start register, register count, byte count and the
+    /// registers, as a write of several registers is framed. The reply carries the start register
+    /// and the count.
+    /// </summary>
+    public class ModbusCustomMes : NModbus.IModbusMessage
+    {
+        private UInt16 _startAddress;
+        private NModbus.Data.RegisterCollection _data = new NModbus.Data.RegisterCollection();
+
+        public ModbusCustomMes()
+        {
+        }
+        public ModbusCustomMes(byte functionCode, byte slaveAddress, UInt16 startAddress, NModbus.Data.RegisterCollection data)
+        {
+            FunctionCode = functionCode;
+            SlaveAddress = slaveAddress;
+            _startAddress = startAddress;
+            _data = data;
+        }
+        public byte FunctionCode { get; set; }
+        public byte SlaveAddress { get; set; }
+        public UInt16 StartAddress
+        {
+            get { return _startAddress; }
+        }
+        public NModbus.Data.RegisterCollection Data
+        {
+            get { return _data; }
+        }
+        public byte[] ProtocolDataUnit
+        {
+            get
+            {
+                List<byte> pdu = new List<byte> { FunctionCode, (byte)(_startAddress >> 8), (byte)_startAddress,
+                    (byte)(_data.Count >> 8), (byte)_data.Count, _data.ByteCount };
+                pdu.AddRange(_data.NetworkBytes);
+                return pdu.ToArray();
+            }
+        }
+        public byte[] MessageFrame
+        {
+            get
+            {
+                List<byte> frame = new List<byte> { SlaveAddress };
+                frame.AddRange(ProtocolDataUnit);
+                return frame.ToArray();
+            }
+        }
+        public void Initialize(byte[] frame)
+        {
+            SlaveAddress = frame[0];
+            FunctionCode = frame[1];
+            _startAddress = (UInt16)((frame[2] << 8) | frame[3]);
         }
     }
 }
