@@ -234,7 +234,7 @@ namespace ComPortSettings
             get
             {
                 if (serialport.IsOpen)
-                    return "Disonnect"; else
+                    return "Disconnect"; else
                     return "Connect";
             }
         }

@@ -1,6 +1,4 @@
 using System.Windows;
-using Utilities;
-using Common;
 using System.Security.Cryptography;
 using OxyPlot;
 using OxyPlot.Series;
@@ -19,6 +17,15 @@ namespace VA500Config.View
       InitializeComponent();
       // The reference and sensor reach ChartVM untyped, exactly as the caller passed them.
       DataContext = new ChartVM(reference, sensor);
+    }
+
+    /// <summary>
+    /// However the window closes (Close button, Esc or its frame), ChartVM's CloseCommand stops the
+    /// chart and hands the sensor back to the main view model.
+    /// </summary>
+    private void Window_Closed(object sender, System.EventArgs e)
+    {
+      ((ChartVM)DataContext).CloseCommand.Execute(null);
     }
   }
 }

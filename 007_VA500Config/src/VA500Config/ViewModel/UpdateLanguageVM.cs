@@ -9,10 +9,10 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using VA500_ModBusLib;
+using FontHeader = FA450_ModBusLib.FontHeader;
 using VA500_ModbusLib;
 using VA500CalDev.UserControls.ViewModel;
-using VA500Common.Data;
+using FAxxCommon.Data;
 using VA500Config.Settings;
 using Xceed.Wpf.Toolkit;
 
