@@ -4,8 +4,8 @@ using System.Linq;
 using System.Text;
 using System.Globalization;
 using System.Windows;
-using CS_ModBusLib;
-using HumCalibration;
+using ModbusLib;
+using CalibrationPoint = FAxxCommon.Data.SensorCalibrationPoint;
 
 namespace FA450_ModBusLib
 {
@@ -751,7 +751,7 @@ namespace FA450_ModBusLib
 		public void setConnectionMode(byte address)
 		{
 			byte[] data = System.Text.Encoding.ASCII.GetBytes("QualaNo");
-			Modbus.Data.RegisterCollection col = new Modbus.Data.RegisterCollection(data);
+			NModbus.Data.RegisterCollection col = new NModbus.Data.RegisterCollection(data);
 			// Sends a custom function message with code 0x64 to register 0xfffc, carrying the
 			// ASCII bytes as payload. A NotImplementedException from the master is swallowed, so
 			// this call never reports that case.
@@ -832,7 +832,7 @@ namespace FA450_ModBusLib
 					cntm = RdU32(buf, ref idx);
 					FrostP = RdFloat(buf, ref idx);
 					rh = RdFloat(buf, ref idx);
-					calPointList.Add(new CalibrationPoint(temp, FrostP, cntm, cntr, cnts, rh));
+					calPointList.Add(new CalibrationPoint(temp, cntr, cnts, cntm, FrostP, rh));
 				}
 			}
 			catch (Exception ex)

@@ -1,4 +1,4 @@
-using CS_ModBusLib;
+using ModbusLib;
 using System;
 using System.IO.Ports;
 using System.Text;
@@ -273,11 +273,9 @@ namespace FA450_ModBusLib
             catch (Exception)
             {
                 ok = false;
-                // On failure the result is reported here, then again below.
-                OnUpdateResult(ok);
             }
             // Cleanup runs even after a failure: language is reset to 0, the device restarts and
-            // the port is closed.
+            // the port is closed. The result is reported once, after it.
             _fa450Sens.MBMaster.Transport.ReadTimeout = 1000;
             _fa450Sens.setLanguage(0);
             _fa450Sens.resetDevice();
