@@ -197,7 +197,7 @@ namespace ModbusLib
                 oRet = System.Text.Encoding.UTF8.GetString(oStr.ToArray());
                 // The text ends at the first NUL, which drops the terminator or padding that
                 // StringToRegister adds.
-                int oEnd = oRet.IndexOf("\0");
+                int oEnd = oRet.IndexOf('\0');
                 if (oEnd >= 0)
                 {
                     oRet = oRet.Substring(0, oEnd);

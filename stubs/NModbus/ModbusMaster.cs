@@ -164,7 +164,8 @@ namespace NModbus
 
         protected override byte[] Exchange(byte slaveAddress, byte[] pdu)
         {
-            if (_client == null || !_client.Connected)
+            // A connection the slave closed (a device that restarts) reads as readable with nothing to read.
+            if (_client == null || !_client.Connected || (_client.Client.Poll(0, SelectMode.SelectRead) && _client.Available == 0))
             {
                 Drop();
                 _client = new TcpClient();

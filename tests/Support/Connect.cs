@@ -1,0 +1,17 @@
+using System.Net.Sockets;
+using DeviceStandIn;
+using NModbus;
+
+namespace Tests.Support
+{
+    public static class Connect
+    {
+        /// <summary>A device stand-in on a free port and a TCP master connected to it.</summary>
+        public static (Device device, IModbusMaster master) Tcp()
+        {
+            Device device = new Device();
+            int port = device.StartTcp();
+            return (device, new ModbusFactory().CreateMaster(new TcpClient("127.0.0.1", port)));
+        }
+    }
+}
