@@ -169,7 +169,17 @@ namespace NModbus
             {
                 Drop();
                 _client = new TcpClient();
-                if (!_client.ConnectAsync(_endPoint.Address, _endPoint.Port).Wait(ReadTimeout))
+                bool connected;
+                try
+                {
+                    connected = _client.ConnectAsync(_endPoint.Address, _endPoint.Port).Wait(ReadTimeout);
+                }
+                catch (AggregateException ex)
+                {
+                    Drop();
+                    throw ex.InnerException;
+                }
+                if (!connected)
                 {
                     Drop();
                     throw new TimeoutException("No connection to " + _endPoint);
