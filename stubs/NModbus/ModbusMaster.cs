@@ -164,11 +164,22 @@ namespace NModbus
 
         protected override byte[] Exchange(byte slaveAddress, byte[] pdu)
         {
-            if (_client == null || !_client.Connected)
+            // A connection the slave closed (a device that restarts) reads as readable with nothing to read.
+            if (_client == null || !_client.Connected || (_client.Client.Poll(0, SelectMode.SelectRead) && _client.Available == 0))
             {
                 Drop();
                 _client = new TcpClient();
-                if (!_client.ConnectAsync(_endPoint.Address, _endPoint.Port).Wait(ReadTimeout))
+                bool connected;
+                try
+                {
+                    connected = _client.ConnectAsync(_endPoint.Address, _endPoint.Port).Wait(ReadTimeout);
+                }
+                catch (AggregateException ex)
+                {
+                    Drop();
+                    throw ex.InnerException;
+                }
+                if (!connected)
                 {
                     Drop();
                     throw new TimeoutException("No connection to " + _endPoint);
