@@ -3,6 +3,7 @@
 // One short part per library, chosen by the first argument.
 using System;
 using System.Net.Sockets;
+using FA450_ModBusLib;
 using ModbusLib;
 using NModbus;
 
@@ -16,8 +17,9 @@ namespace Examples
             switch (part)
             {
                 case "modbus": Modbus(args); break;
+                case "fa450": Fa450(args); break;
                 default:
-                    Console.Error.WriteLine("usage: Examples modbus [host] [port]");
+                    Console.Error.WriteLine("usage: Examples modbus|fa450 [host] [port]");
                     return 2;
             }
             return 0;
@@ -42,6 +44,19 @@ namespace Examples
                 Console.WriteLine("float at 100: " + modbus.getFloat(100) + " as " + string.Join(", ", modbus.ReadHoldingRegisters(100, 2)));
                 modbus.WriteMultipleRegisters(200, modbus.StringToMBData("VA500"));
                 Console.WriteLine("text at 200: " + modbus.MBDataToString(modbus.ReadHoldingRegisters(200, 3)));
+            }
+        }
+
+        // 002 FA450_ModBus: identity and actual data of the sensor.
+        private static void Fa450(string[] args)
+        {
+            using (IModbusMaster master = Tcp(args))
+            {
+                FA450_ModBus fa = new FA450_ModBus { MBMaster = master };
+                Console.WriteLine("type: " + fa.getTypeName(fa.GetCodeSignature()) + ", part number " + fa.getPartNum()
+                    + ", calibrated " + fa.getCalDate().ToString("yyyy-MM-dd"));
+                ActualData data = fa.getActualData();
+                Console.WriteLine("temperature " + data.Temp + " °C, humidity " + data.RelHum + " %RH, dew point " + data.DewPoint + " °Ctd");
             }
         }
     }
