@@ -107,9 +107,8 @@ namespace Firmware
                 {
                     _modbus.GetCodeSignature();
                     TimeSpan ts = DateTime.Now - dt;
-                    // Milliseconds is only the millisecond part of the span, so an elapsed time of
-                    // 1.2 s returns 200, not 1200.
-                    return ts.Milliseconds;
+                    // The whole elapsed time in milliseconds: 1.2 s returns 1200.
+                    return (int)ts.TotalMilliseconds;
                 }
                 catch (System.TimeoutException)
                 {

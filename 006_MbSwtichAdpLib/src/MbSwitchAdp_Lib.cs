@@ -1,5 +1,5 @@
 using ModbusLib;
-using Modbus.Device;
+using NModbus;
 using System.IO.Ports;
 
 namespace MbSwtichAdpLib
@@ -121,7 +121,7 @@ namespace MbSwtichAdpLib
         /// </summary>
         /// <param name="mMaster">Modbus master.</param>
         /// <param name="Id">Modbus slave id.</param>
-        public MbSw(ModbusMaster mMaster, byte Id = 0) : base(mMaster, Id)
+        public MbSw(IModbusMaster mMaster, byte Id = 0) : base(mMaster, Id)
         {
         }
 
