@@ -155,7 +155,6 @@ namespace DeviceStandIn
         public void StartRtu(string devicePath)
         {
             _port = new SerialPort(devicePath, 19200);
-            _port.ReadTimeout = 1000;
             _port.Open();
             new Thread(RtuLoop) { IsBackground = true }.Start();
         }
@@ -166,7 +165,13 @@ namespace DeviceStandIn
             {
                 try
                 {
-                    byte[] head = ReadExactly(_port.BaseStream, 2);
+                    // Waits as long as it takes for a frame to begin, so that no frame is cut in two.
+                    _port.ReadTimeout = SerialPort.InfiniteTimeout;
+                    int first = _port.BaseStream.ReadByte();
+                    if (first < 0)
+                        return;
+                    _port.ReadTimeout = 1000;
+                    byte[] head = new byte[] { (byte)first, ReadExactly(_port.BaseStream, 1)[0] };
                     // Reads and coil writes have a fixed length; writes of several values and the
                     // custom functions carry a byte count after start and count.
                     bool counted = head[1] == 15 || head[1] == 16 || head[1] > 6;

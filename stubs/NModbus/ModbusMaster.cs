@@ -164,6 +164,19 @@ namespace NModbus
 
         protected override byte[] Exchange(byte slaveAddress, byte[] pdu)
         {
+            try
+            {
+                return Send(slaveAddress, pdu);
+            }
+            catch (IOException)
+            {
+                // The slave closed the connection under the request (a device that restarts): once more on a new one.
+                return Send(slaveAddress, pdu);
+            }
+        }
+
+        private byte[] Send(byte slaveAddress, byte[] pdu)
+        {
             // A connection the slave closed (a device that restarts) reads as readable with nothing to read.
             if (_client == null || !_client.Connected || (_client.Client.Poll(0, SelectMode.SelectRead) && _client.Available == 0))
             {

@@ -2,6 +2,9 @@ using System.Net.Sockets;
 using DeviceStandIn;
 using NModbus;
 
+// The serial tests time their replies in hundreds of milliseconds: one test at a time keeps them on time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests.Support
 {
     public static class Connect
