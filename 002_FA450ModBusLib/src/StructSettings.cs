@@ -58,6 +58,7 @@ namespace FA450_ModBusLib
         public byte Par { get; set; }
         public Boolean Enable { get; set; }
         public UInt16 WordOrder { get; set; }
+        public byte Term { get; set; }
 
         /// <summary>
         /// Init runs here, so a new instance starts at the defaults rather than at all-zero bytes.
@@ -225,6 +226,7 @@ namespace FA450_ModBusLib
         public byte Medium;
         public byte Baudrate;
         public string Mfc;
+        public bool Units_as_String;
     }
 
     /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Net.Sockets;
 using System.IO.Ports;
 using System.Collections.Generic;
+using FA450_ModBusLib;
 
 namespace VA500_ModbusLib
 {
@@ -979,13 +980,13 @@ namespace VA500_ModbusLib
             return (mac);
         }
         /// <summary>
-        /// The second element is written first, each to its own secure register. An array with
-        /// fewer than two elements throws before anything is written.
+        /// Each element goes to its own secure register, in the order GetMac reads them. An array
+        /// with fewer than two elements writes the first half and then throws.
         /// </summary>
         public void SetMac(uint[] mac)
         {
-            this.writeSecureRegister(0xEA94,mac[1]);
-            this.writeSecureRegister(0xEA98,mac[0]);
+            this.writeSecureRegister(0xEA94,mac[0]);
+            this.writeSecureRegister(0xEA98,mac[1]);
         }
 
         //Control local ip
@@ -1917,7 +1918,7 @@ namespace VA500_ModbusLib
             b[1] = set.Baud;
             b[2] = set.Par;
             b[3] = set.Stop;
-            b[4] = set.ByteOrder;
+            b[4] = set.WordOrder;
             b[5] = set.Term;
 
             this.WriteMultipleRegisters(2000, b);
@@ -1929,13 +1930,13 @@ namespace VA500_ModbusLib
             ushort[] b;
 
             // This reads six single registers. Each field is masked to its valid bits: baud 3
-            // bits, parity 2, stop 1, termination 1. ByteOrder is not masked.
+            // bits, parity 2, stop 1, termination 1. WordOrder is not masked.
             b = ReadHoldingRegisters(2000, 6);
             r.ID = (byte)b[0];
             r.Baud = (byte)(b[1] & 7);
             r.Par = (byte)(b[2] & 3);
             r.Stop = (byte)(b[3] & 1);
-            r.ByteOrder = b[4];
+            r.WordOrder = b[4];
             r.Term = (byte)(b[5] & 1);
             return (r);
         }
