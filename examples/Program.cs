@@ -5,6 +5,7 @@ using System;
 using System.Net.Sockets;
 using ModbusLib;
 using NModbus;
+using VA500_ModbusLib;
 
 namespace Examples
 {
@@ -16,8 +17,9 @@ namespace Examples
             switch (part)
             {
                 case "modbus": Modbus(args); break;
+                case "va500": Va500(args); break;
                 default:
-                    Console.Error.WriteLine("usage: Examples modbus [host] [port]");
+                    Console.Error.WriteLine("usage: Examples modbus|va500 [host] [port]");
                     return 2;
             }
             return 0;
@@ -42,6 +44,21 @@ namespace Examples
                 Console.WriteLine("float at 100: " + modbus.getFloat(100) + " as " + string.Join(", ", modbus.ReadHoldingRegisters(100, 2)));
                 modbus.WriteMultipleRegisters(200, modbus.StringToMBData("VA500"));
                 Console.WriteLine("text at 200: " + modbus.MBDataToString(modbus.ReadHoldingRegisters(200, 3)));
+            }
+        }
+
+        // 008 VA500_Modbus: type, serial, flow and temperature with their unit codes. The VA500 packs
+        // 32-bit values high word first, so the word order is ABCD.
+        private static void Va500(string[] args)
+        {
+            using (IModbusMaster master = Tcp(args))
+            {
+                VA500_Modbus va500 = new VA500_Modbus { MBMaster = master, WordOrder = eMbWordOrder.ABCD };
+                SSensorSettings set = va500.getSensorSettings();
+                Console.WriteLine("type: " + va500.getTypeName(va500.GetCodeSignature()));
+                Console.WriteLine("serial: " + va500.getSerial());
+                Console.WriteLine("flow: " + va500.getFlow() + " (unit " + set.UnitFlow + ")");
+                Console.WriteLine("temperature: " + va500.getTemp() + " (unit " + set.UnitTemp + ")");
             }
         }
     }

@@ -400,7 +400,7 @@ namespace Tests
                 CMM500LifeTimeData lt = new CMM500LifeTimeData();
                 lt.FromModbus(ref got);
                 _LifeTimeDataItem_dP zp9 = lt.dP_LifeTimeDataZP[9];
-                Assert.Equal(("1y 1d 1h 1m 1s", -1f, 2f), (zp9.TimeStampStr, zp9.Min, zp9.Max));
+                Assert.Equal((31626061u, -1f, 2f), (zp9.TimeStamp, zp9.Min, zp9.Max));
             }
         }
 
