@@ -29,7 +29,7 @@ namespace Tests
                 device.SetRegisters(1, 65000, FA450Tests.Regs(Sig));
                 port.Open();
                 IModbusMaster master = new ModbusFactory().CreateRtuMaster(port);
-                master.Transport.ReadTimeout = 300;
+                master.Transport.ReadTimeout = 1000;
                 try
                 {
                     test(device, new FA450_ModBus { MBMaster = master }, port, file);

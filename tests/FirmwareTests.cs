@@ -77,7 +77,7 @@ namespace Tests
             {
                 device.SetRegisters(1, CS_Modbus.MOD_ADR_CODESIGNATURE, SignatureWords);
                 IModbusMaster master = new ModbusFactory().CreateRtuMaster(port);
-                master.Transport.ReadTimeout = 300;
+                master.Transport.ReadTimeout = 1000;
                 act(new CS_Modbus(master), port);
                 return device;
             }
