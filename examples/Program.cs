@@ -12,6 +12,7 @@ using ModbusLib;
 using NModbus;
 using TestBoards;
 using VA_Common.Data;
+using VA500_ModbusLib;
 
 namespace Examples
 {
@@ -28,8 +29,9 @@ namespace Examples
                 case "firmware": Upload(args); break;
                 case "mbsw": RelaySwitch(args); break;
                 case "cmm500": Cmm500(args); break;
+                case "va500": Va500(args); break;
                 default:
-                    Console.Error.WriteLine("usage: Examples modbus|fa450|testboard [host] [port]; firmware|cmm500 FILE [host] [port]; mbsw DEVICE");
+                    Console.Error.WriteLine("usage: Examples modbus|fa450|testboard|va500 [host] [port]; firmware|cmm500 FILE [host] [port]; mbsw DEVICE");
                     return 2;
             }
             return 0;
@@ -142,6 +144,21 @@ namespace Examples
                 lifeTime.FromModbus(ref life);
                 _LifeTimeDataItem_dP lt = lifeTime.dP_LifeTimeDataLongTime[0];
                 Console.WriteLine("long-time record: " + lt.TimeStampStr + ", min " + lt.Min + ", max " + lt.Max);
+            }
+        }
+
+        // 008 VA500_Modbus: type, serial, flow and temperature with their unit codes. The VA500 packs
+        // 32-bit values high word first, so the word order is ABCD.
+        private static void Va500(string[] args)
+        {
+            using (IModbusMaster master = Tcp(args))
+            {
+                VA500_Modbus va500 = new VA500_Modbus { MBMaster = master, WordOrder = eMbWordOrder.ABCD };
+                SSensorSettings set = va500.getSensorSettings();
+                Console.WriteLine("type: " + va500.getTypeName(va500.GetCodeSignature()));
+                Console.WriteLine("serial: " + va500.getSerial());
+                Console.WriteLine("flow: " + va500.getFlow() + " (unit " + set.UnitFlow + ")");
+                Console.WriteLine("temperature: " + va500.getTemp() + " (unit " + set.UnitTemp + ")");
             }
         }
     }
