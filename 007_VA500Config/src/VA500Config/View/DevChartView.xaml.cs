@@ -14,7 +14,7 @@ namespace VA500Config.View
       InitializeComponent();
 
       // Set view model
-      this.DataContext = new DevChartVM(reference, sensor);
+      this.DataContext = new ChartVM(reference, sensor);
     }
 
     /// <summary>
