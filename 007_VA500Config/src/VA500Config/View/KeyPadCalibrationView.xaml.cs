@@ -15,5 +15,14 @@ namespace VA500Config.View
       // mb reaches KeyPadCalibrationVM as given; this window keeps no state of its own.
       DataContext = new KeyPadCalibrationVM(mb);
     }
+
+    /// <summary>
+    /// However the window closes (Close button, Esc or its frame), CloseCommand stops the polling
+    /// and leaves factory mode.
+    /// </summary>
+    private void Window_Closed(object sender, System.EventArgs e)
+    {
+      ((KeyPadCalibrationVM)DataContext).CloseCommand.Execute(null);
+    }
   }
 }

@@ -19,17 +19,12 @@ namespace VA500Config.ViewModel
     }
 
     /// <summary>
-    /// The device judges the password; SetPassword sends its first four characters. The options
-    /// window closes once it is sent, and the real-time task is stopped while the service window
-    /// is open.
+    /// The device judges the password; SetPassword sends its first four characters and refuses a
+    /// shorter one, which is shown like any other error. The options window closes once it is
+    /// sent, and the real-time task is stopped while the service window is open.
     /// </summary>
     private void OpenServiceWindow(string password, Func<Window> createWindow)
     {
-      if (password.Length < 4)
-      {
-        MessageBox.Show("The service password needs at least four characters.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
-        return;
-      }
       StopRealTimeTask();
       try
       {
