@@ -177,8 +177,7 @@ namespace NModbus
 
         private byte[] Send(byte slaveAddress, byte[] pdu)
         {
-            // A connection the slave closed (a device that restarts) reads as readable with nothing to read.
-            if (_client == null || !_client.Connected || (_client.Client.Poll(0, SelectMode.SelectRead) && _client.Available == 0))
+            if (_client == null || !_client.Connected)
             {
                 Drop();
                 _client = new TcpClient();
