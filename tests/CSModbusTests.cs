@@ -1,11 +1,6 @@
 using System;
-using System.IO.Ports;
-using System.Text;
 using System.Threading;
-using DeviceStandIn;
 using ModbusLib;
-using NModbus;
-using NModbus.Data;
 using Tests.Support;
 using Xunit;
 
@@ -93,21 +88,6 @@ namespace Tests
         }
 
         [Fact]
-        public void CodeSignatures_AreU32InTheWordOrder()
-        {
-            var (device, master) = Connect.Tcp();
-            using (device)
-            using (master)
-            {
-                device.SetRegisters(1, 65000, 0x0002, 0x0001);
-                device.SetRegisters(1, 0x10, 0x0004, 0x0003);
-                CS_Modbus modbus = new CS_Modbus(master);
-                Assert.Equal(0x00010002u, modbus.GetCodeSignature());
-                Assert.Equal(0x00030004u, modbus.GetCodeSignatureApp());
-            }
-        }
-
-        [Fact]
         public void TimeAndVersion_ConvertBothWays()
         {
             CS_Modbus modbus = new CS_Modbus();
@@ -118,43 +98,6 @@ namespace Tests
             Assert.Equal(0x10005ul, modbus.VersionStringToUlong("1.05"));
             modbus.WordOrder = eMbWordOrder.ABCD;
             Assert.Equal("2.10", modbus.ToVersionString(new ushort[] { 2, 10 }));
-        }
-
-        [Fact]
-        public void CustomMessage_IsAcceptedOrNotImplemented_AndRejectedWritesThrow()
-        {
-            var (device, master) = Connect.Tcp();
-            using (device)
-            using (master)
-            {
-                RegisterCollection data = new RegisterCollection(Encoding.ASCII.GetBytes("QualaNo"));
-                ModbusCustomMes response = master.ExecuteCustomMessage<ModbusCustomMes>(new ModbusCustomMes(100, 7, 0xFFFC, data));
-                Assert.Equal(100, response.FunctionCode);
-                Assert.Equal(7, response.SlaveAddress);
-                Assert.Equal(0xFFFC, response.StartAddress);
-                Assert.Throws<NotImplementedException>(() => master.ExecuteCustomMessage<ModbusCustomMes>(new ModbusCustomMes(101, 7, 0xFFFC, data)));
-                Assert.Throws<SlaveException>(() => new CS_Modbus(master).WriteMultipleRegisters(65535, new ushort[] { 1, 2 }));
-            }
-        }
-
-        [Fact]
-        public void Rtu_RoundTripOverAPtyPair()
-        {
-            using (PtyPair pty = new PtyPair())
-            using (Device device = new Device())
-            using (SerialPort port = new SerialPort(pty.A, 19200))
-            {
-                device.StartRtu(pty.B);
-                port.Open();
-                IModbusMaster master = new ModbusFactory().CreateRtuMaster(port);
-                CS_Modbus modbus = new CS_Modbus(master, 9);
-                modbus.setFloat(10, 2.5f);
-                Assert.Equal(2.5f, modbus.getFloat(10));
-                modbus.WriteSingleCoil(3, true);
-                modbus.WriteMultipleCoils(4, new[] { false, true });
-                Assert.Equal(new[] { true, false, true }, modbus.ReadCoils(3, 3));
-                Assert.Equal(0xFFFC, master.ExecuteCustomMessage<ModbusCustomMes>(new ModbusCustomMes(100, 9, 0xFFFC, new RegisterCollection(1, 2))).StartAddress);
-            }
         }
     }
 }

@@ -221,6 +221,7 @@ namespace Tests
             fa.setRemoteConnectionMode(true);
             Assert.Equal(Regs(1), device.GetRegisters(1, MOD_ADR_REMOTE_CONNECTION_MODE, 2));
             fa.setConnectionMode(7);
+            Connect.AssertConnectionMode(device, 7);
             fa.setRemoteConnectionMode(false);
             Assert.Equal(Regs(0), device.GetRegisters(1, MOD_ADR_REMOTE_CONNECTION_MODE, 2));
         }

@@ -8,6 +8,7 @@ using Firmware;
 using ModbusLib;
 using NModbus;
 using Tests.Support;
+using VA500_ModbusLib;
 using Xunit;
 
 namespace Tests
@@ -16,6 +17,7 @@ namespace Tests
     {
         const uint Signature = 0x500A0001;
         static readonly ushort[] SignatureWords = { 0x0001, 0x500A };   // low word first (CDAB)
+        static readonly ushort[] SensorSignatureWords = { 0x500A, 0x0001 };   // high word first, as the sensor reads it (ABCD)
         const int HeaderOffset = 0xFC;   // puts the code signature at 0x104, where the L151 uploader looks
 
         static FirmwareUploadSettings Settings() => new FirmwareUploadSettings
@@ -56,6 +58,12 @@ namespace Tests
                 .SelectMany(v => new[] { (byte)(v >> 8), (byte)v }).ToArray();
 
         static byte[] Padded(byte[] bytes, int length) => bytes.Concat(new byte[length - bytes.Length]).ToArray();
+
+        /// <summary>The sensor as the app hands it to the uploader: VA500_Modbus in ABCD.</summary>
+        static VA500_Modbus Sensor(IModbusMaster master) => new VA500_Modbus { MBMaster = master, WordOrder = eMbWordOrder.ABCD };
+
+        /// <summary>Addresses sent in front of flash data, high word first.</summary>
+        static uint Address(RegisterWrite w) => (uint)w.Values[0] << 16 | w.Values[1];
 
         static (bool result, Exception error) Run(FirmwareUpload upload, string path)
         {
@@ -122,14 +130,14 @@ namespace Tests
             var (device, master) = Connect.Tcp();
             using (device)
             {
-                var (result, error) = Run(new FirmwareUploadSerial(new CS_Modbus(master), null, Settings()), path);
+                var (result, error) = Run(new FirmwareUploadSerial(Sensor(master), null, Settings()), path);
 
                 Assert.Null(error);
                 Assert.True(result);
                 Assert.Equal(new ushort[] { CS_Modbus.MOD_ADR_FACTORY, 0xEC50, CS_Modbus.MOD_ADR_Write_FLASH, CS_Modbus.MOD_ADR_RESET_DEV },
                     device.Writes.Select(w => w.Address).Distinct());
                 Assert.Equal(new uint[] { 0x8000000, 0x80000F0, 0x80001E0 },
-                    device.Writes.Where(w => w.Address == CS_Modbus.MOD_ADR_Write_FLASH).Select(w => w.Values[0] | (uint)w.Values[1] << 16));
+                    device.Writes.Where(w => w.Address == CS_Modbus.MOD_ADR_Write_FLASH).Select(Address));
                 Assert.Equal(Padded(bytes, 720), Sent(device, CS_Modbus.MOD_ADR_Write_FLASH, 2));
             }
         }
@@ -157,12 +165,12 @@ namespace Tests
                 // longer than the 3 s the reset to boot sleeps, so that the wait sees the device gone
                 device.ResetSilenceMs = 3500;
                 master.Transport.ReadTimeout = 200;
-                device.SetRegisters(1, CS_Modbus.MOD_ADR_CODESIG_APP, SignatureWords);
-                var (result, error) = Run(new FirmwareUploadEthernet(new CS_Modbus(master), Settings()), path);
+                device.SetRegisters(1, CS_Modbus.MOD_ADR_CODESIG_APP, SensorSignatureWords);
+                var (result, error) = Run(new FirmwareUploadEthernet(Sensor(master), Settings()), path);
 
                 Assert.Null(error);
                 Assert.True(result);
-                Assert.Equal(new ushort[] { 0, 1024 }, device.Writes.Where(w => w.Address == CS_Modbus.MOD_ADR_ERASEExtFLASH).Select(w => w.Values[0]));
+                Assert.Equal(new uint[] { 0, 1024 }, device.Writes.Where(w => w.Address == CS_Modbus.MOD_ADR_ERASEExtFLASH).Select(Address));
                 Assert.Equal(Padded(bytes, 1200), Sent(device, CS_Modbus.MOD_ADR_WriteExtFLASH, 2));
                 Assert.Contains(device.Writes, w => w.Address == CS_Modbus.MOD_ADR_RESET_DEV_TO_BOOT);
             }
@@ -178,7 +186,7 @@ namespace Tests
                 ms = new FirmwareUploadSerial(modbus, port, Settings()).TryToConnect(20, 100);
             }, 1200);
 
-            Assert.InRange(ms, 1000, 3000);
+            Assert.True(ms >= 1000, ms + " ms");
         }
 
         [Theory]

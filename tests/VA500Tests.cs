@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using DeviceStandIn;
 using FA450_ModBusLib;
 using ModbusLib;
@@ -43,6 +45,7 @@ namespace Tests
             using (d)
             {
                 s.setConnectionMode(1);
+                Connect.AssertConnectionMode(d, 1);
                 d.SetRegisters(1, 65000, U(51000124));
                 Assert.Equal("CMM500", s.getTypeName(s.GetCodeSignature()));
                 Assert.Equal("VA500/VA520", s.getTypeName(11111114));
@@ -254,6 +257,31 @@ namespace Tests
                 Assert.Equal(new KeyPadValues { LedRawLeft = 100, LedRawRight = 200, LedDifLeft = 5, LedDifRight = 4 }, s.getKeyPadValues());
                 s.setKeyPadCalValues(0x01020304);
                 Assert.Equal(0x01020304u, s.getKeyPadCalValues());
+            }
+        }
+
+        /// <summary>The keypad window polls on a task with no pause while its buttons write on the UI thread.</summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task Keypad_PolledWhileKeysAreSet_EveryReplyIsRight(bool serial)
+        {
+            using (PtyPair pty = serial ? new PtyPair() : null)
+            using (Device d = new Device())
+            using (SerialPort port = serial ? Rtu.Open(pty, d) : null)
+            {
+                IModbusMaster master = serial ? new ModbusFactory().CreateRtuMaster(port)
+                    : new ModbusFactory().CreateMaster(new TcpClient("127.0.0.1", d.StartTcp()));
+                VA500_Modbus s = new VA500_Modbus { MBMaster = master, WordOrder = eMbWordOrder.ABCD };
+                d.SetRegisters(1, 0xF246, U(100, 200, 0x10005, 4));
+                KeyPadValues values = new KeyPadValues { LedRawLeft = 100, LedRawRight = 200, LedDifLeft = 5, LedDifRight = 4 };
+                Task<int> poll = Task.Run(() => Enumerable.Range(0, 100).Count(i => s.getKeyPadValues().Equals(values)));
+                for (uint k = 1; k <= 50; k++)
+                {
+                    s.setKeyPadCalValues(k);
+                    Assert.Equal(k, s.getKeyPadCalValues());
+                }
+                Assert.Equal(100, await poll);
             }
         }
 

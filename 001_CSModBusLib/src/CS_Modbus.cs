@@ -286,7 +286,7 @@ namespace ModbusLib
             UInt64 value = BitConverter.ToUInt32(BitConverter.GetBytes(val), 0);
             writeSecureRegister(adr, value);
         }
-            public void WriteSingleCoil(UInt16 coilAddress, bool value)
+        public void WriteSingleCoil(UInt16 coilAddress, bool value)
         {
             _mMaster.WriteSingleCoil(_slaveId, coilAddress, value);
         }
@@ -442,10 +442,6 @@ namespace ModbusLib
         {
             get { return _startAddress; }
         }
-        public NModbus.Data.RegisterCollection Data
-        {
-            get { return _data; }
-        }
         public byte[] ProtocolDataUnit
         {
             get
@@ -454,15 +450,6 @@ namespace ModbusLib
                     (byte)(_data.Count >> 8), (byte)_data.Count, _data.ByteCount };
                 pdu.AddRange(_data.NetworkBytes);
                 return pdu.ToArray();
-            }
-        }
-        public byte[] MessageFrame
-        {
-            get
-            {
-                List<byte> frame = new List<byte> { SlaveAddress };
-                frame.AddRange(ProtocolDataUnit);
-                return frame.ToArray();
             }
         }
         public void Initialize(byte[] frame)

@@ -14,6 +14,8 @@ namespace DeviceStandIn
     public class RegisterWrite
     {
         public byte Slave;
+        /// <summary>16, or 100 for the connection mode message, which sets no register.</summary>
+        public byte Function;
         public ushort Address;
         public ushort[] Values;
     }
@@ -49,11 +51,6 @@ namespace DeviceStandIn
         public ushort[] GetRegisters(byte slave, ushort address, int count)
         {
             return Get(_registers, slave, address, count);
-        }
-
-        public void SetCoils(byte slave, ushort address, params bool[] values)
-        {
-            Set(_coils, slave, address, values);
         }
 
         public bool[] GetCoils(byte slave, ushort address, int count)
@@ -236,7 +233,10 @@ namespace DeviceStandIn
                     return echo;
                 }
                 if (fc == 100)
+                {
+                    _writes.Add(new RegisterWrite { Slave = slave, Function = fc, Address = (ushort)start, Values = Values(pdu, count) });
                     return echo;
+                }
                 if (fc != 1 && fc != 3 && fc != 15 && fc != 16)
                     return new byte[] { (byte)(fc | 0x80), 1 };
                 if (start + count > 65536)
@@ -269,16 +269,23 @@ namespace DeviceStandIn
                         coils[start + i] = (pdu[6 + i / 8] & (1 << (i % 8))) != 0;
                     return echo;
                 }
-                ushort[] values = new ushort[count];
-                for (int i = 0; i < count; i++)
-                    values[i] = (ushort)((pdu[6 + 2 * i] << 8) | pdu[7 + 2 * i]);
+                ushort[] values = Values(pdu, count);
                 values.CopyTo(registers, start);
-                _writes.Add(new RegisterWrite { Slave = slave, Address = (ushort)start, Values = values });
+                _writes.Add(new RegisterWrite { Slave = slave, Function = fc, Address = (ushort)start, Values = values });
                 reset = Covers(start, count, ResetDev) || Covers(start, count, ResetDevToBoot);
                 if (reset)
                     _silentUntil = DateTime.Now.AddMilliseconds(ResetSilenceMs);
                 return echo;
             }
+        }
+
+        /// <summary>The registers of a request that carries them after its byte count.</summary>
+        private static ushort[] Values(byte[] pdu, int count)
+        {
+            ushort[] values = new ushort[count];
+            for (int i = 0; i < count; i++)
+                values[i] = (ushort)((pdu[6 + 2 * i] << 8) | pdu[7 + 2 * i]);
+            return values;
         }
 
         private static bool Covers(int start, int count, ushort address)

@@ -8,8 +8,6 @@ namespace NModbus
     {
         byte FunctionCode { get; set; }
         byte SlaveAddress { get; set; }
-        /// <summary>Slave address followed by the protocol data unit.</summary>
-        byte[] MessageFrame { get; }
         /// <summary>Function code followed by the data.</summary>
         byte[] ProtocolDataUnit { get; }
         /// <summary>Fills the message from a received frame (slave address first, no CRC).</summary>
@@ -17,18 +15,14 @@ namespace NModbus
     }
 
     /// <summary>
-    /// The slave answered with a Modbus exception; SlaveExceptionCode holds its code.
+    /// The slave answered with a Modbus exception.
     /// </summary>
     public class SlaveException : InvalidOperationException
     {
         public SlaveException(byte functionCode, byte exceptionCode)
             : base(string.Format("Function code {0}: slave exception {1}", functionCode, exceptionCode))
         {
-            FunctionCode = functionCode;
-            SlaveExceptionCode = exceptionCode;
         }
-        public byte FunctionCode { get; private set; }
-        public byte SlaveExceptionCode { get; private set; }
     }
 }
 
@@ -41,12 +35,6 @@ namespace NModbus.Data
     public class RegisterCollection : Collection<ushort>
     {
         public RegisterCollection() { }
-
-        public RegisterCollection(params ushort[] registers)
-        {
-            foreach (ushort r in registers)
-                Add(r);
-        }
 
         public RegisterCollection(byte[] bytes)
         {

@@ -44,6 +44,7 @@ namespace NModbus
     {
         private int _readTimeout = 1000;
         private int _writeTimeout = 1000;
+        private readonly object _transaction = new object();
 
         public IModbusTransport Transport { get { return this; } }
         public int ReadTimeout { get { return _readTimeout; } set { _readTimeout = value; } }
@@ -54,9 +55,12 @@ namespace NModbus
 
         public abstract void Dispose();
 
+        /// <summary>One transaction at a time: a caller on another thread waits until this reply is in.</summary>
         private byte[] Request(byte slaveAddress, byte[] pdu)
         {
-            byte[] reply = Exchange(slaveAddress, pdu);
+            byte[] reply;
+            lock (_transaction)
+                reply = Exchange(slaveAddress, pdu);
             if ((reply[0] & 0x80) != 0)
             {
                 if (reply[1] == 1 && !IsStandard(pdu[0]))
