@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text;
 using DeviceStandIn;
 using FA450_ModBusLib;
+using ModbusLib;
 using NModbus;
 using Tests.Support;
 using Xunit;
@@ -45,9 +46,6 @@ namespace Tests
         {
             List<bool> results = new List<bool>();
             List<Exception> errors = new List<Exception>();
-            update.ReportUpdateProgress += p => { };
-            update.ReportUpdateSectorPos += p => { };
-            update.ReportUpdateDataBytePos += p => { };
             update.ReportUpdateException += errors.Add;
             update.ReportUpdateResult += results.Add;
             return (results, errors);
@@ -80,11 +78,18 @@ namespace Tests
                 Encoding.ASCII.GetBytes("FA5").CopyTo(image, header + 20);
                 File.WriteAllBytes(file, image);
                 SensorUpdate update = fa500 ? new FA500Update(sens, port) : (SensorUpdate)new FA5xxUpdate(sens, port);
-
-                BootHeader hdr = update.getBootHdr(file);
-                Assert.Equal(((uint)image.Length, Sig, "FA5", ""), (hdr.Length, hdr.CodeSig, hdr.ProjectName, hdr.CompileDate));
+                // The FA500 update talks to the boot loader in its own word order, whatever the sensor's.
+                eMbWordOrder order = fa500 ? eMbWordOrder.ABCD : eMbWordOrder.CDAB;
+                sens.WordOrder = order;
                 var (results, errors) = Watch(update);
-                update.UpdateSensor(file);
+
+                // The file may be open elsewhere for reading.
+                using (File.Open(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+                {
+                    BootHeader hdr = update.getBootHdr(file);
+                    Assert.Equal(((uint)image.Length, Sig, "FA5", ""), (hdr.Length, hdr.CodeSig, hdr.ProjectName, hdr.CompileDate));
+                    update.UpdateSensor(file);
+                }
                 Assert.Empty(errors);
                 Assert.Equal(new[] { true }, results);
                 List<RegisterWrite> writes = device.Writes;
@@ -100,6 +105,15 @@ namespace Tests
                 update.UpdateSensor(file);
                 Assert.IsType<InvalidFlashFileException>(Assert.Single(errors));
                 Assert.Equal(new[] { false }, results);
+                Assert.DoesNotContain(device.Writes.Skip(writes.Count), w => w.Address == 0xEE5C);
+                // The port is back at its baud rate and the sensor at its word order.
+                Assert.Equal((19200, order), (port.BaudRate, sens.WordOrder));
+
+                // A file shorter than one page is checked too.
+                File.WriteAllBytes(file, image.Take(pageSize - 100).ToArray());
+                errors.Clear();
+                update.UpdateSensor(file);
+                Assert.IsType<InvalidFlashFileException>(Assert.Single(errors));
                 Assert.DoesNotContain(device.Writes.Skip(writes.Count), w => w.Address == 0xEE5C);
             });
         }

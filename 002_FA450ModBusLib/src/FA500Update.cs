@@ -38,7 +38,7 @@ namespace FA450_ModBusLib
             byte[] buf = new byte[PAGESIZE];
 
 
-            using (System.IO.FileStream fs = System.IO.File.Open(filePath, System.IO.FileMode.Open))
+            using (System.IO.FileStream fs = System.IO.File.Open(filePath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read))
             {
                 if (fs.Length > 428) {
                     fs.Read(buf, 0, 428);
@@ -94,15 +94,20 @@ namespace FA450_ModBusLib
             UInt16[] writeFlashPages = new UInt16[2];
             NumTxBytes = 0;
             byte[] buf = new byte[PAGESIZE];
+            int currBaudrate = _serialPort.BaudRate;
+            eMbWordOrder currWordOrder = _fa450Sens.WordOrder;
 
             //open serialPort and set word order for byte pairs
             try
             {
-                using (System.IO.FileStream fs = System.IO.File.Open(filePath, System.IO.FileMode.Open))
+                using (System.IO.FileStream fs = System.IO.File.Open(filePath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read))
                 {
                     double oneProz = 1.0d / fs.Length * 100.0d;
                     numPages = (int)(fs.Length / PAGESIZE);
                     rest = (int)(fs.Length % PAGESIZE);
+                    // A file shorter than one page goes out as one zero-padded page, so that its
+                    // signature is checked and the page count set like any other.
+                    if (numPages == 0) { numPages = 1; rest = 0; }
                     // Errors here are ignored, as the device drops the link while entering boot
                     // mode.
                     try
@@ -113,11 +118,11 @@ namespace FA450_ModBusLib
                     catch { }
 
                     // Reopens the port at 115200 baud with little-endian word order for the
-                    // bootloader; the old baud rate is restored at the end.
+                    // bootloader; the old baud rate and word order are restored at the end, after a
+                    // failure too.
                     if (_serialPort.IsOpen)
                         _serialPort.Close();
                     _fa450Sens.WordOrder = eMbWordOrder.MB_WORDORDER_LITTLEENDIAN;
-                    int currBaudrate = _serialPort.BaudRate;
                     _serialPort.BaudRate = 115200;
 
                     _serialPort.Open();
@@ -163,7 +168,7 @@ namespace FA450_ModBusLib
                         {
                             OnUpdateDataBytePos(i);
                             UInt16[] pData = cpBytetoUInt16(buf, ref i);
-                            OnUpdateProgress((int)(oneProz * NumTxBytes));
+                            OnUpdateProgress((int)(oneProz * Math.Min(NumTxBytes, fs.Length)));
                             _fa450Sens.WriteMultipleRegisters(MOD_ADR_FLASH_DATA, pData);
                         }
                         _fa450Sens.WriteMultipleRegisters(MOD_ADR_WRITE_FLASH_PAGE, addr);
@@ -186,12 +191,11 @@ namespace FA450_ModBusLib
                         {
                             UInt16[] pData = cpBytetoUInt16(buf, ref i);
                             _fa450Sens.WriteMultipleRegisters(MOD_ADR_FLASH_DATA, pData);
-                            OnUpdateProgress((int)(oneProz * NumTxBytes));
+                            // The padding is not counted, so progress ends at 100.
+                            OnUpdateProgress((int)(oneProz * Math.Min(NumTxBytes, fs.Length)));
                         }
                         _fa450Sens.WriteMultipleRegisters(MOD_ADR_WRITE_FLASH_PAGE, addr);
                     }
-                    // Reached only on success; on an exception the port is left at 115200 with the
-                    // old word order.
                     _fa450Sens.MBMaster.Transport.ReadTimeout = 1000;
                     resetDeviceToBoot();
                     if (_serialPort.IsOpen)
@@ -204,6 +208,19 @@ namespace FA450_ModBusLib
             {
                 ok = false;
                 OnUpdateException(ex);
+            }
+            finally
+            {
+                // After a failure the port is still at 115200 with the bootloader's word order.
+                _fa450Sens.WordOrder = currWordOrder;
+                if (_serialPort.BaudRate != currBaudrate)
+                {
+                    _fa450Sens.MBMaster.Transport.ReadTimeout = 1000;
+                    if (_serialPort.IsOpen)
+                        _serialPort.Close();
+                    _serialPort.BaudRate = currBaudrate;
+                    _serialPort.Open();
+                }
             }
             OnUpdateResult(ok);
         }
@@ -235,7 +252,7 @@ namespace FA450_ModBusLib
 
             try
             {
-                using (System.IO.FileStream fs = System.IO.File.Open(filePath, System.IO.FileMode.Open))
+                using (System.IO.FileStream fs = System.IO.File.Open(filePath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read))
                 {
                     double oneProz = 1.0d / fs.Length * 100.0d;
                     // Rounds up to whole 2048-byte pages to erase; 5000 bytes give 3 pages.
@@ -266,13 +283,14 @@ namespace FA450_ModBusLib
                         // The target address advances in step with the file position.
                         addr += 240;
                         OnUpdateDataBytePos((int)pos);
-                        OnUpdateProgress((int)(oneProz * pos));
+                        OnUpdateProgress((int)(oneProz * Math.Min(pos, fs.Length)));
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 ok = false;
+                OnUpdateException(ex);
             }
             // Cleanup runs even after a failure: language is reset to 0, the device restarts and
             // the port is closed. The result is reported once, after it.
@@ -291,7 +309,7 @@ namespace FA450_ModBusLib
             d = new FontHeader();
             byte[] buf = new byte[PAGESIZE];
 
-            using (System.IO.FileStream fs = System.IO.File.Open(filePath, System.IO.FileMode.Open))
+            using (System.IO.FileStream fs = System.IO.File.Open(filePath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read))
             {
                 if (fs.Length > 428)
                 {

@@ -32,7 +32,7 @@ namespace FA450_ModBusLib
             string s;
             int ci;
 
-            using (System.IO.FileStream fs = System.IO.File.Open(filePath, System.IO.FileMode.Open))
+            using (System.IO.FileStream fs = System.IO.File.Open(filePath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read))
             {
                 if (fs.Length > 0x170)
                 {
@@ -118,13 +118,16 @@ namespace FA450_ModBusLib
 
             try
             {
-                using (System.IO.FileStream fs = System.IO.File.Open(filePath, System.IO.FileMode.Open))
+                using (System.IO.FileStream fs = System.IO.File.Open(filePath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read))
                 {
                     // Percent per byte; with an empty file this is infinity.
                     double oneProz = 1.0d / fs.Length * 100.0d;
                     // Example: 10000 bytes give 2 full sectors with 1808 bytes left over.
                     numSec = (int)(fs.Length / SECTOR_BYTE_SIZE);
                     rest = (int)(fs.Length % SECTOR_BYTE_SIZE);
+                    // A file shorter than one sector goes out as one zero-padded sector, so that its
+                    // signature is checked and the page count set like any other.
+                    if (numSec == 0) { numSec = 1; rest = 0; }
 
                     resetDeviceToBoot();
                     fwCodeSignature = _fa450Sens.GetCodeSignature();
@@ -167,7 +170,7 @@ namespace FA450_ModBusLib
                             // A 4096-byte sector goes out as 16 frames of 246 bytes plus one of
                             // 160.
                             UInt16[] pData = cpBytetoUInt16(buf, ref i);
-                            OnUpdateProgress((int)(oneProz * NumTxBytes));
+                            OnUpdateProgress((int)(oneProz * Math.Min(NumTxBytes, fs.Length)));
                             _fa450Sens.WriteMultipleRegisters(MOD_ADR_PROG_SEC_DATA, pData);
                         }
                         WriteSectorAddress(MOD_ADR_ERA_WR_SEC, addr);
@@ -188,13 +191,13 @@ namespace FA450_ModBusLib
                         WriteSectorAddress(MOD_ADR_SET_PROG_SEC_ADR, addr);
 
                         // The whole padded 4096-byte buffer is sent, so NumTxBytes can go past the
-                        // file length.
+                        // file length; progress counts no more than the file.
                         while (i < buf.Length)
                         {
                             OnUpdateDataBytePos(i);
                             UInt16[] pData = cpBytetoUInt16(buf, ref i);
                             _fa450Sens.WriteMultipleRegisters(MOD_ADR_PROG_SEC_DATA, pData);
-                            OnUpdateProgress((int)(oneProz * NumTxBytes));
+                            OnUpdateProgress((int)(oneProz * Math.Min(NumTxBytes, fs.Length)));
                         }
                         WriteSectorAddress(MOD_ADR_ERA_WR_SEC, addr);
                     }

@@ -27,29 +27,27 @@ namespace FA450_ModBusLib
         public event ReportUdProgress ReportUpdateProgress;
         protected virtual void OnUpdateProgress(int prog)
         {
-            // Raises without a null check, so a subscriber must be attached before any update
-            // runs.
-            ReportUpdateProgress(prog);
+            ReportUpdateProgress?.Invoke(prog);
         }
         public event ReportSectorPos ReportUpdateSectorPos;
         protected virtual void OnUpdateSectorPos(int pos)
         {
-            ReportUpdateSectorPos(pos);
+            ReportUpdateSectorPos?.Invoke(pos);
         }
         public event ReportDataBytePos ReportUpdateDataBytePos;
         protected virtual void OnUpdateDataBytePos(int pos)
         {
-            ReportUpdateDataBytePos(pos);
+            ReportUpdateDataBytePos?.Invoke(pos);
         }
         public event ReportException ReportUpdateException;
         protected virtual void OnUpdateException(Exception ex)
         {
-            ReportUpdateException(ex);
+            ReportUpdateException?.Invoke(ex);
         }
         public event ReportUdResult ReportUpdateResult;
         protected virtual void OnUpdateResult(bool res)
         {
-            ReportUpdateResult(res);
+            ReportUpdateResult?.Invoke(res);
         }
 
         public abstract BootHeader getBootHdr(string filePath);

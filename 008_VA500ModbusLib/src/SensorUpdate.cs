@@ -41,7 +41,7 @@ namespace VA500_ModbusLib
             FontHeader d = new FontHeader();
             byte[] buf = new byte[16];
 
-            using (System.IO.FileStream fs = System.IO.File.Open(filePath, System.IO.FileMode.Open))
+            using (System.IO.FileStream fs = System.IO.File.Open(filePath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read))
             {
                 if (fs.Length <= 428)
                     throw new InvalidFlashFileException("corrupt flash file.... (file is too small)");
