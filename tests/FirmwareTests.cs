@@ -69,10 +69,9 @@ namespace Tests
         {
             bool? result = null;
             Exception error = null;
-            upload.ReportUploadProgress += p => { };
             upload.ReportUpdateException += e => error = e;
             upload.ReportUploadResult += r => result = r;
-            upload.Upload(path, 1, 1);
+            upload.Upload(path, 900, 800);
             return (result.Value, error);
         }
 
@@ -102,10 +101,17 @@ namespace Tests
         public void Serial_upload_writes_the_file_page_by_page()
         {
             var (path, bytes) = Program(700);
-            var (result, error, device) = RunSerial((m, p) => new FirmwareUploadSerial(m, p, Settings()), path);
+            int timeout = 0;
+            var (result, error, device) = RunSerial((m, p) =>
+            {
+                FirmwareUpload upload = new FirmwareUploadSerial(m, p, Settings());
+                upload.ReportUploadProgress += _ => timeout = m.MBMaster.Transport.ReadTimeout;
+                return upload;
+            }, path);
 
             Assert.Null(error);
             Assert.True(result);
+            Assert.Equal(900, timeout);
             // 2.7 pages: three pages erased from page 4, the last one zero-filled
             Assert.Equal(new ushort[] { 4 * 256, 3 }, device.Writes.Single(w => w.Address == 0xEE48).Values);
             Assert.Equal(new ushort[] { 4, 5, 6 }, device.Writes.Where(w => w.Address == 0xEE52).Select(w => w.Values[0]));
@@ -153,6 +159,12 @@ namespace Tests
             Assert.Equal(new ushort[] { 32 }, device.Writes.First(w => w.Address == 0xEE48).Values);
             Assert.Equal(new ushort[] { 2, 3 }, device.Writes.Where(w => w.Address == 0xEE66).Select(w => w.Values[0]));
             Assert.Equal(Padded(bytes, 8192), Sent(device, 0xEE5C));
+
+            // A file shorter than one sector is checked too.
+            (result, error, device) = RunSerial((m, p) => new FirmwareUploadSerialL151(m, p, Settings()), Program(1000, Signature + 1).path);
+            Assert.False(result);
+            Assert.IsType<InvalidFlashFileException>(error);
+            Assert.DoesNotContain(device.Writes, w => w.Address == 0xEE5C);
         }
 
         [Fact]
@@ -162,9 +174,10 @@ namespace Tests
             var (device, master) = Connect.Tcp();
             using (device)
             {
-                // longer than the 3 s the reset to boot sleeps, so that the wait sees the device gone
-                device.ResetSilenceMs = 3500;
-                master.Transport.ReadTimeout = 200;
+                // longer than the 3 s the reset to boot sleeps, so that the wait sees the device gone,
+                // and than 50 polls without a pause
+                device.ResetSilenceMs = 9000;
+                master.Transport.ReadTimeout = 100;
                 device.SetRegisters(1, CS_Modbus.MOD_ADR_CODESIG_APP, SensorSignatureWords);
                 var (result, error) = Run(new FirmwareUploadEthernet(Sensor(master), Settings()), path);
 
@@ -173,6 +186,8 @@ namespace Tests
                 Assert.Equal(new uint[] { 0, 1024 }, device.Writes.Where(w => w.Address == CS_Modbus.MOD_ADR_ERASEExtFLASH).Select(Address));
                 Assert.Equal(Padded(bytes, 1200), Sent(device, CS_Modbus.MOD_ADR_WriteExtFLASH, 2));
                 Assert.Contains(device.Writes, w => w.Address == CS_Modbus.MOD_ADR_RESET_DEV_TO_BOOT);
+                // back after the restart
+                Assert.Equal(0, Sensor(master).GetStatusConn());
             }
         }
 

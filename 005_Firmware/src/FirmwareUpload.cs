@@ -12,9 +12,7 @@ namespace Firmware
         public event ReportUpProgress ReportUploadProgress;
         protected virtual void OnUpdateProgress(int prog)
         {
-            // Throws NullReferenceException when no handler is subscribed, unlike the sector and
-            // byte position events below.
-            ReportUploadProgress.Invoke(prog);
+            ReportUploadProgress?.Invoke(prog);
         }
 
         public delegate void ReportSectorPos(int pos);
@@ -37,18 +35,15 @@ namespace Firmware
         public event ReportException ReportUpdateException;
         protected virtual void OnUpdateException(Exception ex)
         {
-            // Has no null guard, so an exception during an upload becomes a NullReferenceException
-            // if nobody subscribed.
-            ReportUpdateException(ex);
+            ReportUpdateException?.Invoke(ex);
         }
 
         public delegate void ReportUpResult(bool res);
         public event ReportUpResult ReportUploadResult;
         protected virtual void OnUpdateResult(bool res)
         {
-            // Every Upload ends here, so a handler for ReportUploadResult must be attached before
-            // Upload is called.
-            ReportUploadResult(res);
+            // Every Upload ends here.
+            ReportUploadResult?.Invoke(res);
         }
 
         /// <summary>
@@ -231,14 +226,17 @@ namespace Firmware
             UInt32 guardCode = 0x4F50454E;
             Int32 readTimeout = _modbus.MBMaster.Transport.ReadTimeout;
             // Erasing takes longer than a normal reply, so the read timeout is raised and then
-            // restored afterwards.
+            // restored afterwards, after a timeout too.
             _modbus.MBMaster.Transport.ReadTimeout = 7000;
             try
             {
                 _modbus.writeSecureRegister(0xEC50, guardCode);
             }
             catch (System.InvalidOperationException) { }
-            _modbus.MBMaster.Transport.ReadTimeout = readTimeout;
+            finally
+            {
+                _modbus.MBMaster.Transport.ReadTimeout = readTimeout;
+            }
         }
 
         /// <summary>
@@ -248,7 +246,6 @@ namespace Firmware
         public bool UpdateBootloader(String filePath)
         {
             _modbus.setFactoryMode();
-            EraseBootloader();
             bool res = true;
             int dataBytePos = 0;
             uint address = 0;
@@ -256,6 +253,8 @@ namespace Firmware
 
             try
             {
+                // Inside the try, so that the device is reset after a failed erase too.
+                EraseBootloader();
                 using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
                     double proz = (double)100 / fs.Length;
@@ -273,9 +272,8 @@ namespace Firmware
                         dataBytePos += 240;
                         address += 240;
                         OnUpdateDataBytePos(dataBytePos);
-                        // proz is 100 / file length, so the final padded block can report slightly
-                        // above 100.
-                        OnUpdateProgress((int)(proz * dataBytePos));
+                        // proz is 100 / file length; the padding of the final block is not counted.
+                        OnUpdateProgress((int)(proz * Math.Min(dataBytePos, fs.Length)));
                     }
                 }
             }

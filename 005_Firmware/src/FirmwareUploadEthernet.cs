@@ -86,8 +86,8 @@ namespace Firmware
                         OnUpdateProgress((int)(i1 + x * n));
                     }
                     t = DateTime.Now;
-                    // This loop has no sleep; it ends when the status reads 0, when n reaches 50,
-                    // or after 20 s, which counts as failure.
+                    // Polls once a second; it ends when the status reads 0, when n reaches 50, or
+                    // after 20 s, which counts as failure.
                     while (((int)_modbus.GetStatusConn() != 0) && (n < 50))
                     {
                         if ((DateTime.Now - t).TotalSeconds > 20)
@@ -95,6 +95,7 @@ namespace Firmware
                             res = false;
                             break;
                         }
+                        Thread.Sleep(1000);
                         n++;
                         OnUpdateProgress((int)(i1 + x * n));
                     }

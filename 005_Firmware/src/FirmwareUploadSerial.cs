@@ -58,12 +58,14 @@ namespace Firmware
                 eMbWordOrder wordOrder = _modbus.WordOrder;
                 int readTOut0 = 0, writeTOut0 = 0;
 
-                // The timeouts are saved only when both are given; otherwise the read timeout is
-                // later forced to 1000 ms.
+                // The timeouts are saved and applied only when both are given; otherwise the read
+                // timeout is later forced to 1000 ms.
                 if (ReadTOut > 0 && WriteTOut > 0)
                 {
                     readTOut0 = _modbus.MBMaster.Transport.ReadTimeout;
                     writeTOut0 = _modbus.MBMaster.Transport.WriteTimeout;
+                    _modbus.MBMaster.Transport.ReadTimeout = ReadTOut;
+                    _modbus.MBMaster.Transport.WriteTimeout = WriteTOut;
                 }
 
                 try
@@ -149,7 +151,7 @@ namespace Firmware
                             {
                                 data = cpBytetoUInt16(firmwarePage, ref dataBytePos);
                                 _modbus.WriteMultipleRegisters((ushort)MBRegisterAddresses.firmwareUploadData, data);
-                                OnUpdateProgress((int)(proz * NumTxBytes));
+                                OnUpdateProgress((int)(proz * Math.Min(NumTxBytes, fs.Length)));
                             }
                             _modbus.WriteMultipleRegisters((ushort)MBRegisterAddresses.firmwareUploadFinsh, address);
                         }

@@ -45,10 +45,11 @@ namespace Firmware
 
                     cntSector = (int)fs.Length / SECTOR_BYTE_SIZE;
                     leftBytes = (int)fs.Length % SECTOR_BYTE_SIZE;
+                    // A file shorter than one sector goes out as one zero-padded sector, so that
+                    // its signature is checked and the flash size written like any other.
+                    if (cntSector == 0) { cntSector = 1; leftBytes = 0; }
                     resetDeviceToBoot();
                     myChecksum = _modbus.GetCodeSignature();
-                    // A file shorter than one sector skips this loop, so the signature check and
-                    // the size write never run.
                     for (; j < cntSector; j++)
                     {
                         address[0] = (ushort)(j + SECTOR_OFFSET);
@@ -93,7 +94,7 @@ namespace Firmware
                         {
                             OnUpdateDataBytePos(dataBytePos);
                             data = cpBytetoUInt16(firmwareSector, ref dataBytePos);
-                            OnUpdateProgress((int)(proz * NumTxBytes));
+                            OnUpdateProgress((int)(proz * Math.Min(NumTxBytes, fs.Length)));
                             _modbus.WriteMultipleRegisters((ushort)MBRegisterAddresses.firmwareUploadData, data);
                         }
                         //Write Sector
@@ -116,7 +117,7 @@ namespace Firmware
                             OnUpdateDataBytePos(dataBytePos);
                             data = cpBytetoUInt16(firmwareSector, ref dataBytePos);
                             _modbus.WriteMultipleRegisters((ushort)MBRegisterAddresses.firmwareUploadData, data);
-                            OnUpdateProgress((int)(proz * NumTxBytes));
+                            OnUpdateProgress((int)(proz * Math.Min(NumTxBytes, fs.Length)));
                         }
                         WriteSectorAddress((ushort)MBRegisterAddresses.firmwareUploadFinsh, address);
                     }
