@@ -64,6 +64,7 @@ namespace VA500Config.View
         {
             xaxis.Reset();
             yaxis1.Reset();
+            yaxis2.Reset();
             Min1 = Double.MaxValue; Max1 = Double.MinValue;
             Min2 = Double.MaxValue; Max2 = Double.MinValue;
         }
@@ -134,10 +135,10 @@ namespace VA500Config.View
             mdl.Axes.Add(yaxis1);
             mdl.Axes.Add(yaxis2);
             Series2.YAxisKey = ConfigVM.SensorSet.UnitTemp;
-            // In these placeholders, {0} is the series title, {2} the elapsed time, {3} the y-axis
-            // title and {4} the reading.
-            Series1.TrackerFormatString = "{0}\n{2}: {2:mm\\:ss\\:ms}\n{3}: {4:0.###}";
-            Series2.TrackerFormatString = "{0}\n{2}: {2:mm\\:ss\\:ms}\n{3}: {4:0.###}";
+            // In these placeholders, {0} is the series title, {1} the x-axis title, {2} the elapsed
+            // time, {3} the y-axis title and {4} the reading.
+            Series1.TrackerFormatString = "{0}\n{1}: {2:mm\\:ss\\:fff}\n{3}: {4:0.###}";
+            Series2.TrackerFormatString = "{0}\n{1}: {2:mm\\:ss\\:fff}\n{3}: {4:0.###}";
 
             this.ChartModel = mdl;
         }
@@ -155,14 +156,19 @@ namespace VA500Config.View
                     Thread.Sleep(5);
                     //Add Data to the Chart
                     TimeSpan t = DateTime.Now - start;
-                    Series1.Points.Add(new DataPoint(TimeSpanAxis.ToDouble(t), _VA500Sens.getFlow()));
-                    Series2.Points.Add(new DataPoint(TimeSpanAxis.ToDouble(t), _VA500Sens.getTemp()));
-                    // After the 501st point, the oldest pair is dropped, keeping both series at
-                    // 500 points in step.
-                    if (Series1.Points.Count > 500)
+                    double flow = _VA500Sens.getFlow(), temp = _VA500Sens.getTemp();
+                    // The plot renders under the model's SyncRoot, so the points change under it too.
+                    lock (ChartModel.SyncRoot)
                     {
-                        Series1.Points.RemoveRange(0, 1);
-                        Series2.Points.RemoveRange(0, 1);
+                        Series1.Points.Add(new DataPoint(TimeSpanAxis.ToDouble(t), flow));
+                        Series2.Points.Add(new DataPoint(TimeSpanAxis.ToDouble(t), temp));
+                        // After the 501st point, the oldest pair is dropped, keeping both series at
+                        // 500 points in step.
+                        if (Series1.Points.Count > 500)
+                        {
+                            Series1.Points.RemoveRange(0, 1);
+                            Series2.Points.RemoveRange(0, 1);
+                        }
                     }
                     _dispatcher.InvokeAsync(() => {
                         ChartModel.InvalidatePlot(true);

@@ -189,11 +189,10 @@ namespace VA500Config.ViewModel
     { uint val = 0;
 
       // Thresholds come from the peak difference seen: a maximum of 90 gives LD = 30 and LH = 60.
-      // The byte casts keep only the low 8 bits, so a maximum above 383 gives an LH that has
-      // wrapped.
-      LD = (byte)(DifLeftMax / 3);
+      // Each is packed into a byte, so LD stops at 127 and LH at 254.
+      LD = (byte)Math.Min(DifLeftMax / 3, byte.MaxValue / 2);
        LH = (byte)(LD * 2);
-      RD = (byte)(DifRightMax / 3);
+      RD = (byte)Math.Min(DifRightMax / 3, byte.MaxValue / 2);
        RH = (byte)(RD * 2);
 
       // Packing order is LH in the lowest byte, then LD, RH and RD in the highest; GetCalVals
@@ -296,8 +295,9 @@ namespace VA500Config.ViewModel
       }
       catch(OperationCanceledException)
       { }
-      catch
-      {}
+      catch(Exception ex)
+      { System.Windows.MessageBox.Show(ex.Message);
+      }
     }
     //***************************************************************************
     void StartKPTask()
@@ -310,7 +310,7 @@ namespace VA500Config.ViewModel
       { if (KeyPadT.IsCompleted ==false && KeyPadT.IsCanceled==false)
         { KeyPadCancelToken = new System.Threading.CancellationToken(true);
           // Blocks the caller, usually the UI thread, until the loop sees the new token; any other
-          // exception also ends the task silently through the empty catch.
+          // exception has already ended the task with its message shown.
           KeyPadT.Wait();
         } 
       }

@@ -98,8 +98,8 @@ namespace VA500Config.ViewModel
 
             try
             {
-                // If reading the header throws, the error is ignored and the version text and
-                // start state keep their earlier values.
+                // If reading the header throws, the error is shown and Start stays off until a
+                // good file is chosen.
                 hdr = SensUp.getFontHdr(fp);
 
                 // The high 16 bits give the major part and the low 16 bits the minor part as two
@@ -118,9 +118,10 @@ namespace VA500Config.ViewModel
                     IsStartAble = false;
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                IsStartAble = false;
+                Xceed.Wpf.Toolkit.MessageBox.Show(ex.Message);
             }
         }
         void ShowUpdateProgress(int prog)
@@ -241,10 +242,11 @@ namespace VA500Config.ViewModel
             }
             set
             {
-                // The bitmap is only rebuilt when the path changes.
+                // The bitmap is only rebuilt when the path changes; an empty path clears it.
                 if (imagePath != value)
                 {
                     imagePath = value;
+                    if (string.IsNullOrEmpty(imagePath)) { imgSource = null; return; }
                     BitmapImage bi = new BitmapImage();
                     bi.BeginInit();
                     bi.UriSource = new Uri(imagePath, UriKind.Relative);
