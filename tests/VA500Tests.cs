@@ -429,6 +429,10 @@ namespace Tests
                 lt.FromModbus(ref got);
                 _LifeTimeDataItem_dP zp9 = lt.dP_LifeTimeDataZP[9];
                 Assert.Equal((31626061u, -1f, 2f), (zp9.TimeStamp, zp9.Min, zp9.Max));
+
+                // A store that does not reach the device is reported.
+                d.Stop();
+                Assert.ThrowsAny<Exception>(() => s.StoreSpecificData(ref data));
             }
         }
 

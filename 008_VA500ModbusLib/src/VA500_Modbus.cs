@@ -2102,13 +2102,13 @@ namespace VA500_ModbusLib
         {
             try
             {
-                // On failure, Data is left unchanged, so callers cannot tell a failed read from
-                // unchanged data. The read length is taken from the array passed in.
+                // A failed read is passed on to the caller. The read length is taken from the array
+                // passed in.
                 Data = this.ReadHoldingRegisters(0xEEAE, (ushort)Data.Length);
             }
             catch
             {
-
+                throw;
             }
         }
         /// <summary>
@@ -2124,7 +2124,7 @@ namespace VA500_ModbusLib
             }
             catch
             {
-
+                throw;
             }
         }
         /// <summary>
@@ -2483,7 +2483,7 @@ namespace VA500_ModbusLib
             }
             catch
             {
-
+                throw;
             }
 
 
@@ -2783,12 +2783,12 @@ namespace VA500_ModbusLib
         {
             try
             {
-                // A serial that is not a number is dropped silently and nothing is written.
+                // A serial that is not a number, or a failed write, is passed on to the caller.
                 this.setU32(0x840, Convert.ToUInt32(serial));
             }
             catch
             {
-
+                throw;
             }
         }
         #endregion
