@@ -211,7 +211,8 @@ namespace FA450_ModBusLib
             }
             finally
             {
-                // After a failure the port is still at 115200 with the bootloader's word order.
+                // The sensor's word order comes back in any case; after a failure the port is also
+                // still at 115200.
                 _fa450Sens.WordOrder = currWordOrder;
                 if (_serialPort.BaudRate != currBaudrate)
                 {
