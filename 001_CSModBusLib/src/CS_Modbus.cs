@@ -166,15 +166,15 @@ namespace ModbusLib
         {
             UInt16[] ret;
             int i;
-            byte[] ox = System.Text.Encoding.UTF8.GetBytes(dat);
-            ret = new ushort[(ox.Length >> 1) + 1];
+            byte[] oBytes = System.Text.Encoding.UTF8.GetBytes(dat);
+            ret = new ushort[(oBytes.Length >> 1) + 1];
             for (i = 0; i < (ret.Length - 1); i++)
             {
-                ret[i] = (UInt16)((ox[(i << 1) + 0] << 8) | ox[(i << 1) + 1]);
+                ret[i] = (UInt16)((oBytes[(i << 1) + 0] << 8) | oBytes[(i << 1) + 1]);
             }
-            if ((ox.Length & 0x01) == 0x01)
+            if ((oBytes.Length & 0x01) == 0x01)
             {
-                ret[i] = (UInt16)((ox[(i << 1) + 0] << 8));
+                ret[i] = (UInt16)((oBytes[(i << 1) + 0] << 8));
             }
             else
             {
