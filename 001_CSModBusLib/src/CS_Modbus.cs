@@ -321,7 +321,7 @@ namespace ModbusLib
         public UInt64 VersionStringToUlong(string version)
         {
             string[] parts = version.Split('.');
-            return (UInt64)((UInt32.Parse(parts[0]) << 16) | UInt32.Parse(parts[1]));
+            return (UInt32.Parse(parts[0]) << 16) | UInt32.Parse(parts[1]);
         }
         public string getSerial()
         {
