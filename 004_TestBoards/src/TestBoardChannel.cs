@@ -62,16 +62,15 @@ namespace TestBoards
         /// </summary>
         public float TestConnection() 
         {
-            int e=0;
-            // The value spans two holding registers combined into one float; the error code from
-            // RdFloat is discarded.
-            return RdFloat(ReadHoldingRegisters(MOD_ADR_CONN, 2),ref e);
+            int index=0;
+            // The value spans two holding registers combined into one float.
+            return RdFloat(ReadHoldingRegisters(MOD_ADR_CONN, 2),ref index);
         }
         public float getActual()
         {
-            int e = 0;
+            int index = 0;
             // Same two-register float read as TestConnection, from address 0.
-            return RdFloat(ReadHoldingRegisters(MOD_ADR_ACTUAL, 2), ref e);
+            return RdFloat(ReadHoldingRegisters(MOD_ADR_ACTUAL, 2), ref index);
         }
     }
 }
