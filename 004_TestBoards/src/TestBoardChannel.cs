@@ -25,8 +25,7 @@ namespace TestBoards
             // The write address alone selects the command; the single register sent always holds
             // zero.
             ushort[] val = new ushort[1];
-            ushort adr = MOD_ADR_POFF;
-            WriteMultipleRegisters(adr, val);
+            WriteMultipleRegisters(MOD_ADR_POFF, val);
         }
 
         /// <summary>
@@ -35,8 +34,7 @@ namespace TestBoards
         public void PowerOn()
         {
             ushort[] val = new ushort[1];
-            ushort adr = MOD_ADR_PON;
-            WriteMultipleRegisters(adr, val);
+            WriteMultipleRegisters(MOD_ADR_PON, val);
         }
 
         public void Mode_I()
@@ -46,16 +44,14 @@ namespace TestBoards
             // new mode; keep this order.
             WriteMultipleRegisters(MOD_ADR_STOP, val);
             System.Threading.Thread.Sleep(100);
-            ushort adr = MOD_ADR_MODE_I;
-            WriteMultipleRegisters(adr, val);
+            WriteMultipleRegisters(MOD_ADR_MODE_I, val);
         }
         public void Mode_U()
         {
             ushort[] val = new ushort[1];
             WriteMultipleRegisters(MOD_ADR_STOP, val);
             System.Threading.Thread.Sleep(100);
-            ushort adr = MOD_ADR_MODE_U;
-            WriteMultipleRegisters(adr, val);
+            WriteMultipleRegisters(MOD_ADR_MODE_U, val);
         }
         /// <summary>
         /// TestConnection
