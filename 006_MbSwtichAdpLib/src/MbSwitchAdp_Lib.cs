@@ -4,16 +4,16 @@ using System.IO.Ports;
 
 namespace MbSwtichAdpLib
 {
+    /// <summary>
+    /// Relay values follow from K1 = 0 by implicit numbering; SetRelay and GetRelay add them to
+    /// ADR_Kx_OFFSET, so reordering or inserting members shifts the addressed coils.
+    /// </summary>
     public enum E_RELAY : byte
     {
         /// <summary>Relay 1.</summary>
         K1 = 0
         /// <summary>Relay 2.</summary>
         ,
-        /// <summary>
-        /// Relay values follow from K1 = 0 by implicit numbering; SetRelay and GetRelay add them to
-        /// ADR_Kx_OFFSET, so reordering or inserting members shifts the addressed coils.
-        /// </summary>
         K2
         /// <summary>Relay 3.</summary>
         ,
