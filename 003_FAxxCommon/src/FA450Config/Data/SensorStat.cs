@@ -28,35 +28,35 @@ namespace FA450Config.Data
             {
                 return SensorStat.ERR_NOERROR;
             }
-            if ((stat & 0x01) > 0)
+            if ((stat & (uint)SensorStat.ERR_NOT_CALIBRATED) > 0)
             {
                 return SensorStat.ERR_NOT_CALIBRATED;
             }
-            if ((stat & 0x02) > 0)
+            if ((stat & (uint)SensorStat.ERR_LOW_VOLTAGE) > 0)
             {
                 return SensorStat.ERR_LOW_VOLTAGE;
             }
-            if ((stat & 0x04) > 0)
+            if ((stat & (uint)SensorStat.ERR_INTERNAL) > 0)
             {
                 return SensorStat.ERR_INTERNAL;
             }
-            if ((stat & 0x08) > 0)
+            if ((stat & (uint)SensorStat.ERR_HUM) > 0)
             {
                 return SensorStat.ERR_HUM;
             }
-            if ((stat & 0x20) > 0)
+            if ((stat & (uint)SensorStat.ERR_TEMP) > 0)
             {
                 return SensorStat.ERR_TEMP;
             }
-            if ((stat & 0x40) > 0)
+            if ((stat & (uint)SensorStat.ERR_TEMP_RANGE) > 0)
             {
                 return SensorStat.ERR_TEMP_RANGE;
             }
-            if ((stat & 0x10) > 0)
+            if ((stat & (uint)SensorStat.ERR_HUM_RANGE) > 0)
             {
                 return SensorStat.ERR_HUM_RANGE;
             }
-            if ((stat & 0x80) > 0)
+            if ((stat & (uint)SensorStat.ERR_NextCalElapsed) > 0)
             {
                 return SensorStat.ERR_NextCalElapsed;
             }
