@@ -248,10 +248,10 @@ namespace FAxxCommon.Data
             }
         }
 
-        private List<string> _UnitAbshumList = new List<string>(SSUnits.UnitAbsHumList);
-        public List<string> UnitAbshumList
+        private List<string> _UnitAbsHumList = new List<string>(SSUnits.UnitAbsHumList);
+        public List<string> UnitAbsHumList
         {
-            get { return _UnitAbshumList; }
+            get { return _UnitAbsHumList; }
         }
         private string _SelectedUnitAbsHum = SSUnits.UnitAbsHumList[0];
         public string SelectedUnitAbsHum
