@@ -198,7 +198,7 @@ namespace FAxxCommon.Data
             }
         }
         /// <summary>
-        /// sensor reference temperature
+        /// reference dew point temperature
         /// </summary>
         public float RefDp
         {
