@@ -129,7 +129,7 @@ namespace FA450_ModBusLib
 
 		public void setAtexNum(UInt32 pnum)
 		{
-			writeSecureRegister(MOD_ADR_ATEXNUM_PROD, (UInt32)pnum);
+			writeSecureRegister(MOD_ADR_ATEXNUM_PROD, pnum);
 		}
 
 		public UInt32 GetCodeSignature() // Read the code signature of the bootloader
@@ -188,7 +188,7 @@ namespace FA450_ModBusLib
 
 		public DateTime getCalDate()
 		{
-			return ToCSharpTime((UInt32)getU32(MOD_ADR_CAL_DATE));
+			return ToCSharpTime(getU32(MOD_ADR_CAL_DATE));
 		}
 
 		public void setNextCalDate(DateTime date)
@@ -198,7 +198,7 @@ namespace FA450_ModBusLib
 
 		public DateTime getNextCalDate()
 		{
-			return ToCSharpTime((UInt32)getU32(MOD_ADR_NEXTCAL_DATE));
+			return ToCSharpTime(getU32(MOD_ADR_NEXTCAL_DATE));
 		}
 
 		public void setNextCalDateRT(DateTime NextDate, DateTime now)
@@ -291,14 +291,14 @@ namespace FA450_ModBusLib
 
 		public string getRTCount()
 		{
-			UInt32 rt = (UInt32)(getU32(MOD_ADR_RTCOUNT));
+			UInt32 rt = getU32(MOD_ADR_RTCOUNT);
 
 			// Splits a seconds count into days, hours, minutes and seconds. Example: 90061 gives
 			// "1d 1h 1m 1s".
-			return ((UInt32)(rt / (60 * 60 * 24))).ToString() + "d "
-				+ ((UInt32)((rt / (60 * 60)) % 24)).ToString() + "h "
-				+ ((UInt32)((rt / 60) % 60)).ToString() + "m "
-				+ ((UInt32)(rt % 60)).ToString() + "s";
+			return (rt / (60 * 60 * 24)).ToString() + "d "
+				+ ((rt / (60 * 60)) % 24).ToString() + "h "
+				+ ((rt / 60) % 60).ToString() + "m "
+				+ (rt % 60).ToString() + "s";
 		}
 
 		public UInt32 getRTCountRaw()
@@ -313,13 +313,13 @@ namespace FA450_ModBusLib
 
 		public UInt32 getDeviceState()
 		{
-			return (UInt32)getU32(MOD_ADR_DEVSTAT);
+			return getU32(MOD_ADR_DEVSTAT);
 		}
 
 		// Read raw temperature
 		public float getTempRaw()
 		{
-			return (float)getFloat(MOD_ADR_TEMP_RAW);
+			return getFloat(MOD_ADR_TEMP_RAW);
 		}
 
 		public UInt32 getCntS()
@@ -415,11 +415,11 @@ namespace FA450_ModBusLib
 		{
 			ushort[] buf = new ushort[6];
 
-			buf[0] = (ushort)set.ID;
-			buf[1] = (ushort)set.Baud;
-			buf[2] = (ushort)set.Par;
-			buf[3] = (ushort)set.Stop;
-			buf[4] = (ushort)set.WordOrder;
+			buf[0] = set.ID;
+			buf[1] = set.Baud;
+			buf[2] = set.Par;
+			buf[3] = set.Stop;
+			buf[4] = set.WordOrder;
 			// Enable is written as 0xFF. getRs485 tests only the low byte, so any nonzero low byte
 			// reads back as enabled.
 			if (set.Enable == true)	buf[5] = 0xFF;
@@ -441,7 +441,7 @@ namespace FA450_ModBusLib
 			rs485.Baud = (byte)(buf[1] & 0x07);
 			rs485.Par = (byte)(buf[2] & 0x03);
 			rs485.Stop = (byte)(buf[3] & 0x01);
-			rs485.WordOrder = (ushort)(buf[4]);
+			rs485.WordOrder = buf[4];
 
 			if ((buf[5] & 0x00FF) != 0) rs485.Enable = true;
 			else rs485.Enable = false;
@@ -467,7 +467,7 @@ namespace FA450_ModBusLib
 
 		public DateTime getOnePointCalibDate()
 		{
-			return ToCSharpTime((UInt32)getU32(MOD_ADR_ONEPC_DATE));
+			return ToCSharpTime(getU32(MOD_ADR_ONEPC_DATE));
 		}
 
 		public void setOnePointCalib(float val)
@@ -511,9 +511,9 @@ namespace FA450_ModBusLib
 			// floats.
 			buf = new ushort[3 * 2];
 			if (dat.SysPresExtEnable == true)
-				WrU32(ref buf, ref idx, (UInt32)1);
+				WrU32(ref buf, ref idx, 1);
 			else
-				WrU32(ref buf, ref idx, (UInt32)0);
+				WrU32(ref buf, ref idx, 0);
 
 			WrFloat(ref buf, ref idx, dat.SysPres);
 			WrFloat(ref buf, ref idx, dat.RefPres);
@@ -561,8 +561,8 @@ namespace FA450_ModBusLib
 			ushort[] buf = ReadHoldingRegisters(MOD_ADR_ANA_SET, 6);
 
 			// Both indexes are masked to the low four bits, giving 0..15.
-			ad.Index = ((int)buf[0] & 0x0F);
-			ad.ErrorIndex = ((int)buf[1] & 0x0F);
+			ad.Index = buf[0] & 0x0F;
+			ad.ErrorIndex = buf[1] & 0x0F;
 			ad.ScaleLow = RdFloat(buf, ref idx);
 			ad.ScaleHigh = RdFloat(buf, ref idx);
 
@@ -586,11 +586,11 @@ namespace FA450_ModBusLib
 			// boundary 2 + hysteresis 2).
 			buf = new ushort[(2 + 2 * 5)];
 
-			buf[0] = Convert.ToUInt16(set.InputFilterGrade);
-			buf[1] = Convert.ToUInt16(set.Filter2StageGrade);
+			buf[0] = set.InputFilterGrade;
+			buf[1] = set.Filter2StageGrade;
 			for (int i = 0; i < 2; i++)
 			{
-				buf[idx++] = (Convert.ToUInt16(set.Filter2Stage[i].FilterGrade));
+				buf[idx++] = set.Filter2Stage[i].FilterGrade;
 				WrFloat(ref buf, ref idx, set.Filter2Stage[i].Boundary);
 				WrFloat(ref buf, ref idx, set.Filter2Stage[i].Hysteresis);
 			}
@@ -608,7 +608,7 @@ namespace FA450_ModBusLib
 			set.Filter2StageGrade = buf[idx++];
 			for (int i = 0; i < 2; i++)
 			{
-				set.Filter2Stage[i].FilterGrade = (ushort)buf[idx++];
+				set.Filter2Stage[i].FilterGrade = buf[idx++];
 				set.Filter2Stage[i].Boundary = RdFloat(buf, ref idx);
 				set.Filter2Stage[i].Hysteresis = RdFloat(buf, ref idx);
 			}
@@ -740,8 +740,8 @@ namespace FA450_ModBusLib
 
 			// clamp return value to one of the valid options
 			ushort[] buf = ReadHoldingRegisters(MOD_ADR_MODBUS_MBWORDSWAPACT, 1);
-			if (((UInt16)buf[0] == (UInt16)eMbWordOrder.MbWordOrder_0xABCD) || 
-				((UInt16)buf[0] == (UInt16)eMbWordOrder.MbWordOrder_0xCDAB))
+			if ((buf[0] == (UInt16)eMbWordOrder.MbWordOrder_0xABCD) || 
+				(buf[0] == (UInt16)eMbWordOrder.MbWordOrder_0xCDAB))
 			{
 				wordOrderAct = (eMbWordOrder)buf[0];
 			}
@@ -821,7 +821,7 @@ namespace FA450_ModBusLib
 			{
 				// Always reads a fixed block of 121 registers: one count register plus room for 10
 				// points of 12 registers each. Only the first buf[0] points are decoded.
-				ushort[] buf = ReadHoldingRegisters(MOD_ADR_CALVAL, (ushort)(10 * (6 * 2) + 1));
+				ushort[] buf = ReadHoldingRegisters(MOD_ADR_CALVAL, 10 * (6 * 2) + 1);
 
 				ushort cnt = buf[idx++];
 				for (int i = 0; i < cnt; i++)
@@ -880,7 +880,7 @@ namespace FA450_ModBusLib
 			dat.CntS = RdU32(buf, ref idx);
 			dat.CntM = RdU32(buf, ref idx);
 			dat.FrostP = RdFloat(buf, ref idx);
-			dat.RelHum = (double)RdFloat(buf, ref idx);
+			dat.RelHum = RdFloat(buf, ref idx);
 			return ret;
 		}
 
@@ -941,7 +941,7 @@ namespace FA450_ModBusLib
 		{
 			try
 			{
-				writeSecureRegister(MOD_ADR_MB_TIMEOUT, (UInt64)time);
+				writeSecureRegister(MOD_ADR_MB_TIMEOUT, time);
 			}
 			catch
 			{}
@@ -956,18 +956,18 @@ namespace FA450_ModBusLib
 			ushort[] buf = ReadHoldingRegisters(MOD_ADR_DISPSET, 4);
 
 			// OD
-			if ((UInt16)buf[0] != 0) ds.Rotate = true;
+			if (buf[0] != 0) ds.Rotate = true;
 			else ds.Rotate = false;
 
 			// TN
-			ds.BlValue = (UInt16)buf[1];
+			ds.BlValue = buf[1];
 
 			// DEnab
-			if ((UInt16)buf[2] != 0) ds.DimEnable = true;
+			if (buf[2] != 0) ds.DimEnable = true;
 			else ds.DimEnable = false;
 
 			// DTi
-			ds.DimTimeout = (UInt16)buf[3];
+			ds.DimTimeout = buf[3];
 
 			return ds;
 		}
@@ -982,14 +982,14 @@ namespace FA450_ModBusLib
 			if (dat.Rotate == true) buf[0] = 0x0001;
 
 			// TN
-			buf[1] = (UInt16)dat.BlValue;
+			buf[1] = dat.BlValue;
 
 			// DEnab
 			buf[2] = 0x0000;
 			if (dat.DimEnable == true) buf[2] = 0x0001;
 
 			// DTi
-			buf[3] = (UInt16)dat.DimTimeout;
+			buf[3] = dat.DimTimeout;
 
 			WriteMultipleRegisters(MOD_ADR_DISPSET, buf);
 		}
@@ -1014,10 +1014,10 @@ namespace FA450_ModBusLib
 		{
 			ushort buf;
 			if (stat == true)
-				buf = (ushort)0x0001;
+				buf = 0x0001;
 			else
-				buf = (ushort)0x0000;
-			setU16(MOD_ADR_DISP_TEST, (UInt16)buf);
+				buf = 0x0000;
+			setU16(MOD_ADR_DISP_TEST, buf);
 		}
 
 		// Alarm
@@ -1031,18 +1031,18 @@ namespace FA450_ModBusLib
 			ushort[] buf = ReadHoldingRegisters(MOD_ADR_ALARMSET, 7);
 
 			// OD
-			if ((UInt16)buf[Idx++] != 0) Dat.Enable = true;
+			if (buf[Idx++] != 0) Dat.Enable = true;
 			else Dat.Enable = false;
 
 			// TN
-			Dat.ValIdx = (UInt16)buf[Idx++];
+			Dat.ValIdx = buf[Idx++];
 
 			// AVal
 			Dat.Value = RdFloat(buf, ref Idx);
 			// Hyst
 			Dat.Hyst = RdFloat(buf, ref Idx);
 			// Alim
-			Dat.Lim = (UInt16)buf[Idx++];
+			Dat.Lim = buf[Idx++];
 			return Dat;
 		}
 
@@ -1059,14 +1059,14 @@ namespace FA450_ModBusLib
 				buf[idx++] = 0x0000;
 
 			// TN
-			buf[idx++] = (UInt16)dat.ValIdx;
+			buf[idx++] = dat.ValIdx;
 
 			// AVal
 			WrFloat(ref buf, ref idx, dat.Value);
 			// Hyst
 			WrFloat(ref buf, ref idx, dat.Hyst);
 			// Alim
-			buf[idx++] = (UInt16)dat.Lim;
+			buf[idx++] = dat.Lim;
 
 			WriteMultipleRegisters(MOD_ADR_ALARMSET, buf);
 		}
@@ -1156,7 +1156,7 @@ namespace FA450_ModBusLib
 				c[1] = (char)((mfc- ((c[0]-64) * 1024)) / 32 + 64);
 				c[2] = (char)(mfc - ((c[0]-64) * 1024) - (c[1]-64)*32 + 64);
 
-				ret = String.Format("{0}{1}{2}", (char)c[0], (char)c[1], (char)c[2]);
+				ret = String.Format("{0}{1}{2}", c[0], c[1], c[2]);
 			}
 			else ret="Unknown";
 			return (ret);

@@ -258,7 +258,7 @@ namespace FA450_ModBusLib
                     double oneProz = 1.0d / fs.Length * 100.0d;
                     // Rounds up to whole 2048-byte pages to erase; 5000 bytes give 3 pages.
                     numPages = (uint)(fs.Length / PAGESIZE);
-                    if ((ushort)(fs.Length % PAGESIZE) > 0)
+                    if (fs.Length % PAGESIZE > 0)
                         numPages++;
                     
                     _fa450Sens.setFactoryMode();
@@ -267,7 +267,7 @@ namespace FA450_ModBusLib
                     // Data goes out in 240-byte frames; the buffer is padded to whole frames, so
                     // 500 bytes give 3 frames and 720 bytes.
                     long numFrames = (fs.Length / 240);
-                    if ((ushort)(fs.Length % 240) > 0)
+                    if (fs.Length % 240 > 0)
                         numFrames++;
                     byte[] buf = new byte[numFrames * 240];
 
