@@ -1203,11 +1203,11 @@ namespace FA450_ModBusLib
 		public ProfiDat GetProfiSet()
 		{
 			int idx = 0;
-			ProfiDat list = new ProfiDat();
+			ProfiDat dat = new ProfiDat();
 			ushort[] buf = ReadHoldingRegisters(MOD_ADR_PROFI_DAT, 2); // Read a Profidescription
 
-			list.StatAddr = (Byte)RdU32(buf, ref idx);
-			return list;
+			dat.StatAddr = (Byte)RdU32(buf, ref idx);
+			return dat;
 		}
 
 		public void SetProfiSet(ProfiDat dat)
@@ -1256,14 +1256,14 @@ namespace FA450_ModBusLib
 		public UnitSet GetUnitSet()
 		{
 			int idx = 0;
-			UnitSet list = new UnitSet();
+			UnitSet dat = new UnitSet();
 			// Three U32 fields, each narrowed to ushort on read.
 			ushort[] buf = ReadHoldingRegisters(MOD_ADR_UNITSET, 3*2);
 
-			list.Temp = (ushort)RdU32(buf, ref idx);
-			list.Pres = (ushort)RdU32(buf, ref idx);
-			list.AbsHum = (ushort)RdU32(buf, ref idx);
-			return list;
+			dat.Temp = (ushort)RdU32(buf, ref idx);
+			dat.Pres = (ushort)RdU32(buf, ref idx);
+			dat.AbsHum = (ushort)RdU32(buf, ref idx);
+			return dat;
 		}
 
 		public void SetUnitSet(UnitSet dat)
