@@ -196,7 +196,7 @@ namespace FA450_ModBusLib
                         }
                         _fa450Sens.WriteMultipleRegisters(MOD_ADR_WRITE_FLASH_PAGE, addr);
                     }
-                    _fa450Sens.MBMaster.Transport.ReadTimeout = 1000;
+                    _fa450Sens.MBMaster.Transport.ReadTimeout = FA450_ModBus.MB_RTU_READ_TO;
                     resetDeviceToBoot();
                     if (_serialPort.IsOpen)
                         _serialPort.Close();
@@ -216,7 +216,7 @@ namespace FA450_ModBusLib
                 _fa450Sens.WordOrder = currWordOrder;
                 if (_serialPort.BaudRate != currBaudrate)
                 {
-                    _fa450Sens.MBMaster.Transport.ReadTimeout = 1000;
+                    _fa450Sens.MBMaster.Transport.ReadTimeout = FA450_ModBus.MB_RTU_READ_TO;
                     if (_serialPort.IsOpen)
                         _serialPort.Close();
                     _serialPort.BaudRate = currBaudrate;
@@ -295,7 +295,7 @@ namespace FA450_ModBusLib
             }
             // Cleanup runs even after a failure: language is reset to 0, the device restarts and
             // the port is closed. The result is reported once, after it.
-            _fa450Sens.MBMaster.Transport.ReadTimeout = 1000;
+            _fa450Sens.MBMaster.Transport.ReadTimeout = FA450_ModBus.MB_RTU_READ_TO;
             _fa450Sens.setLanguage(0);
             _fa450Sens.resetDevice();
             if (_serialPort.IsOpen)
