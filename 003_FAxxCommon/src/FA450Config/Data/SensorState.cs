@@ -1,66 +1,69 @@
-using FA450_ModBusLib;
+using MvvmFoundation.Wpf;
 
 namespace FA450Config.Data
 {
-    public enum SensorStat
+    public class SensorState : ObservableObject
     {
-        ERR_NOERROR = 0,
-        ERR_NOT_CALIBRATED = 0x01,
-        ERR_LOW_VOLTAGE = 0x02,
-        ERR_INTERNAL = 0x04,
-        ERR_HUM = 0x08,
-        ERR_HUM_RANGE = 0x10,
-        ERR_TEMP = 0x20,
-        ERR_TEMP_RANGE = 0x40,
-        ERR_NextCalElapsed = 0x80
-    };
+        private string _Name;
+        private bool _State;
+        private uint _StateMask;
 
-    public static class SSensorState
-    {
+        public SensorState() { }
+
         /// <summary>
-        /// Reduces the status bits to one error by fixed priority. 0x20 and 0x40 are tested before
-        /// 0x10, so with both 0x10 and 0x20 set the result is ERR_TEMP. Bits above 0x80 alone yield
-        /// ERR_NOERROR.
+        /// The mask goes through the setter, which only stores it.
         /// </summary>
-        public static SensorStat getSensorStat(uint stat)
+        public SensorState(string name, bool state, uint mask)
         {
-            if (stat == 0)
+            _Name = name;
+            _State = state;
+            StateMask = mask;
+        }
+
+        public string Name
+        {
+            get { return _Name; }
+            set { _Name = value; }
+        }
+
+        /// <summary>
+        /// True, when sensor is OK, otherwise False (error or warning)
+        /// </summary>
+        public bool State
+        {
+            get { return _State; }
+            set
             {
-                return SensorStat.ERR_NOERROR;
+                _State = value;
+                RaisePropertyChanged("State");
             }
-            if ((stat & 0x01) > 0)
+        }
+
+        /// <summary>
+        /// The Bit Mask defining the error to this state
+        /// </summary>
+        public uint StateMask
+        {
+            get { return _StateMask; }
+            set { _StateMask = value; }
+        }
+
+        /// <summary>
+        /// Any overlap between the state word and the mask makes the entry false (error). Returns
+        /// the new State. A mask of 0 always gives true.
+        /// </summary>
+        public bool SetState(uint state)
+        {
+            if ((state & _StateMask) > 0)
             {
-                return SensorStat.ERR_NOT_CALIBRATED;
+                State = false;
             }
-            if ((stat & 0x02) > 0)
+            else
             {
-                return SensorStat.ERR_LOW_VOLTAGE;
+                State = true;
             }
-            if ((stat & 0x04) > 0)
-            {
-                return SensorStat.ERR_INTERNAL;
-            }
-            if ((stat & 0x08) > 0)
-            {
-                return SensorStat.ERR_HUM;
-            }
-            if ((stat & 0x20) > 0)
-            {
-                return SensorStat.ERR_TEMP;
-            }
-            if ((stat & 0x40) > 0)
-            {
-                return SensorStat.ERR_TEMP_RANGE;
-            }
-            if ((stat & 0x10) > 0)
-            {
-                return SensorStat.ERR_HUM_RANGE;
-            }
-            if ((stat & 0x80) > 0)
-            {
-                return SensorStat.ERR_NextCalElapsed;
-            }
-            return SensorStat.ERR_NOERROR;
+            return _State;
         }
     }
+
 }
