@@ -86,7 +86,7 @@ namespace Firmware
         {
             // High 16 bits are the major number and the low 16 bits are the minor number, padded
             // to two digits: 0x0002000A gives "2.10".
-            return ((ushort)(version >> 16)).ToString() + "." + ((ushort)(version & 0xffff)).ToString("D2");
+            return (version >> 16).ToString() + "." + (version & 0xffff).ToString("D2");
         }
 
         /// <summary>
@@ -116,11 +116,10 @@ namespace Firmware
 
         public void resetDeviceToBoot()
         {
-            const ushort address = 0xFBC4;
             const uint guardCode = 0;
             try
             {
-                _modbus.writeSecureRegister(address, (ulong)guardCode);
+                _modbus.writeSecureRegister(CS_Modbus.MOD_ADR_RESET_DEV_TO_BOOT, guardCode);
                 // Gives the device time to restart. The write may fail or time out because the
                 // device restarts, so those exceptions are ignored.
                 Thread.Sleep(3000);

@@ -79,7 +79,7 @@ namespace Firmware
                     n = 0;
                     // Waits up to 30 s while the connection status reads 0, adding about 1.67 %
                     // per second.
-                    while (((int)_modbus.GetStatusConn() == 0) && (n < t1))
+                    while ((_modbus.GetStatusConn() == 0) && (n < t1))
                     {
                         Thread.Sleep(1000);
                         n++;
@@ -88,7 +88,7 @@ namespace Firmware
                     t = DateTime.Now;
                     // Polls once a second; it ends when the status reads 0, when n reaches 50, or
                     // after 20 s, which counts as failure.
-                    while (((int)_modbus.GetStatusConn() != 0) && (n < 50))
+                    while ((_modbus.GetStatusConn() != 0) && (n < 50))
                     {
                         if ((DateTime.Now - t).TotalSeconds > 20)
                         {
