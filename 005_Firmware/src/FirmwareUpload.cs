@@ -66,7 +66,7 @@ namespace Firmware
         /// <summary>
         /// Bytes of register data sent per data write; 246 bytes is 123 registers.
         /// </summary>
-        protected const byte MB_MAX_FRAME_DATA_LENGHT = 246;
+        protected const byte MB_MAX_FRAME_DATA_LENGTH = 246;
         /// <summary>
         /// Running count of bytes handed out by cpBytetoUInt16; progress is computed from it, so it
         /// must be reset before each upload.
@@ -137,10 +137,10 @@ namespace Firmware
             int leftBytes = dat.Length - index;
             ushort[] data;
 
-            if (leftBytes >= MB_MAX_FRAME_DATA_LENGHT)
+            if (leftBytes >= MB_MAX_FRAME_DATA_LENGTH)
             {
-                data = new ushort[MB_MAX_FRAME_DATA_LENGHT / 2];
-                NumTxBytes += MB_MAX_FRAME_DATA_LENGHT;
+                data = new ushort[MB_MAX_FRAME_DATA_LENGTH / 2];
+                NumTxBytes += MB_MAX_FRAME_DATA_LENGTH;
                 for (int i = 0; i < data.Length; i++)
                 {
                     data[i] = ToUInt16(dat, index);

@@ -16,10 +16,10 @@ namespace Firmware
         }
 
         /// <summary>
-        /// nTryes is not used; the method makes up to 100 attempts, 100 ms apart, and never reports
+        /// nTries is not used; the method makes up to 100 attempts, 100 ms apart, and never reports
         /// a failure.
         /// </summary>
-        void ReOpenSerialPort(System.IO.Ports.SerialPort serialPort, UInt16 nTryes)
+        void ReOpenSerialPort(System.IO.Ports.SerialPort serialPort, UInt16 nTries)
         {
             Int16 nTry = 100;
             while (nTry > 0)
