@@ -159,11 +159,11 @@ namespace Firmware
                 }
                 if ((leftBytes & 1) == 1) // Byteanzahl ist ungerade
                 {
-                    byte[] data1 = new byte[2];
-                    data1[0] = dat[index];
-                    data1[1] = 0;
+                    byte[] lastPair = new byte[2];
+                    lastPair[0] = dat[index];
+                    lastPair[1] = 0;
                     // The last odd byte goes in the high half and the low half is zero.
-                    data[data.Length - 1] = ToUInt16(data1, 0);
+                    data[data.Length - 1] = ToUInt16(lastPair, 0);
                     index++;
                 }
             }
@@ -257,16 +257,16 @@ namespace Firmware
                 using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
                     double proz = (double)100 / fs.Length;
-                    long Cnt1k = fs.Length / 240;
-                    if ((fs.Length % 240) > 0) Cnt1k++;
+                    long cntFrames = fs.Length / 240;
+                    if ((fs.Length % 240) > 0) cntFrames++;
                     // Rounded up to a whole block so that the last block reads zeros past the end
                     // of the file: 500 bytes give 3 blocks of 720 bytes.
-                    byte[] b = new byte[Cnt1k * 240];
-                    fs.Read(b, 0, (int)fs.Length);
+                    byte[] fileData = new byte[cntFrames * 240];
+                    fs.Read(fileData, 0, (int)fs.Length);
                     address = 0x8000000;
-                    while (dataBytePos < (Cnt1k * 240))
+                    while (dataBytePos < (cntFrames * 240))
                     {
-                        MemCopyBytesToMB(ref data, 0, ref b, dataBytePos, 240);
+                        MemCopyBytesToMB(ref data, 0, ref fileData, dataBytePos, 240);
                         _modbus.WriteFlash(address, data);
                         dataBytePos += 240;
                         address += 240;

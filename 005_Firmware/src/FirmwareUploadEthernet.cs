@@ -28,19 +28,19 @@ namespace Firmware
                 {
                     // The transfer fills 0–50 %; waiting for the restart fills 50–100 %.
                     double proz = (double)50 / fs.Length;
-                    long Cnt1k = fs.Length / 240;
-                    if ((fs.Length % 240) > 0) Cnt1k++;
-                    byte[] b = new byte[Cnt1k * 240];
-                    fs.Read(b, 0, (int)fs.Length);
+                    long cntFrames = fs.Length / 240;
+                    if ((fs.Length % 240) > 0) cntFrames++;
+                    byte[] fileData = new byte[cntFrames * 240];
+                    fs.Read(fileData, 0, (int)fs.Length);
                     // Blocks to erase, rounded up; the erase loop sends one erase call per block.
                     cntBlock1k = (int)(fs.Length / _settings.ExternalFlashBlocksize);
                     if ((fs.Length % _settings.ExternalFlashBlocksize) != 0) cntBlock1k++;
 
-                    DateTime t;
-                    int t1;
-                    int i1;
-                    double x;
-                    uint n;
+                    DateTime waitStart;
+                    int maxWaitSeconds;
+                    int transferProgress;
+                    double progressPerSecond;
+                    uint nSeconds;
 
                     if (cntBlock1k > 0)
                     {
@@ -52,9 +52,9 @@ namespace Firmware
                     }
 
                     address = 0;
-                    while (dataBytePos < (Cnt1k * 240))
+                    while (dataBytePos < (cntFrames * 240))
                     {
-                        MemCopyBytesToMB(ref data, 0, ref b, dataBytePos, 240);
+                        MemCopyBytesToMB(ref data, 0, ref fileData, dataBytePos, 240);
                         _modbus.WriteExtFlash(address, data);
                         dataBytePos += 240;
                         address += 240;
@@ -72,32 +72,32 @@ namespace Firmware
                     { 
                     }
 
-                    t = DateTime.Now;
-                    t1 = 30;
-                    i1 = (int)(proz * dataBytePos);
-                    x = (double)1 / t1 * 50;
-                    n = 0;
+                    waitStart = DateTime.Now;
+                    maxWaitSeconds = 30;
+                    transferProgress = (int)(proz * dataBytePos);
+                    progressPerSecond = (double)1 / maxWaitSeconds * 50;
+                    nSeconds = 0;
                     // Waits up to 30 s while the connection status reads 0, adding about 1.67 %
                     // per second.
-                    while ((_modbus.GetStatusConn() == 0) && (n < t1))
+                    while ((_modbus.GetStatusConn() == 0) && (nSeconds < maxWaitSeconds))
                     {
                         Thread.Sleep(1000);
-                        n++;
-                        OnUpdateProgress((int)(i1 + x * n));
+                        nSeconds++;
+                        OnUpdateProgress((int)(transferProgress + progressPerSecond * nSeconds));
                     }
-                    t = DateTime.Now;
-                    // Polls once a second; it ends when the status reads 0, when n reaches 50, or
-                    // after 20 s, which counts as failure.
-                    while ((_modbus.GetStatusConn() != 0) && (n < 50))
+                    waitStart = DateTime.Now;
+                    // Polls once a second; it ends when the status reads 0, when nSeconds reaches 50,
+                    // or after 20 s, which counts as failure.
+                    while ((_modbus.GetStatusConn() != 0) && (nSeconds < 50))
                     {
-                        if ((DateTime.Now - t).TotalSeconds > 20)
+                        if ((DateTime.Now - waitStart).TotalSeconds > 20)
                         {
                             res = false;
                             break;
                         }
                         Thread.Sleep(1000);
-                        n++;
-                        OnUpdateProgress((int)(i1 + x * n));
+                        nSeconds++;
+                        OnUpdateProgress((int)(transferProgress + progressPerSecond * nSeconds));
                     }
                     OnUpdateProgress(100);
                 }

@@ -24,8 +24,8 @@ namespace Firmware
         public override void Upload(string filePath, int ReadTOut = 0, int WriteTOut = 0)
         {
             bool res = true;
-            Byte[] guardCode;
-            uint myChecksum;
+            Byte[] signatureBytes;
+            uint codeSignature;
             int cntSector = 0;
             int leftBytes = 0;
             byte[] firmwareSector = new byte[SECTOR_BYTE_SIZE];
@@ -49,7 +49,7 @@ namespace Firmware
                     // its signature is checked and the flash size written like any other.
                     if (cntSector == 0) { cntSector = 1; leftBytes = 0; }
                     resetDeviceToBoot();
-                    myChecksum = _modbus.GetCodeSignature();
+                    codeSignature = _modbus.GetCodeSignature();
                     for (; j < cntSector; j++)
                     {
                         address[0] = (ushort)(j + SECTOR_OFFSET);
@@ -62,10 +62,10 @@ namespace Firmware
                             // first sector, compared in host byte order.
                             int offs = 0x104; // P-Block beginnt bei 0x100
                             firstFlag = false;
-                            guardCode = BitConverter.GetBytes(myChecksum);
-                            for (int t = 0; t < guardCode.Length; t++)
+                            signatureBytes = BitConverter.GetBytes(codeSignature);
+                            for (int t = 0; t < signatureBytes.Length; t++)
                             {
-                                if (guardCode[t] != firmwareSector[offs])
+                                if (signatureBytes[t] != firmwareSector[offs])
                                 {
                                     resetDeviceToBoot();
                                     throw new InvalidFlashFileException("Chosen file does not fit to device...");
