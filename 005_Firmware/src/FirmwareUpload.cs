@@ -101,9 +101,8 @@ namespace Firmware
                 try
                 {
                     _modbus.GetCodeSignature();
-                    TimeSpan ts = DateTime.Now - dt;
                     // The whole elapsed time in milliseconds: 1.2 s returns 1200.
-                    return (int)ts.TotalMilliseconds;
+                    return (int)(DateTime.Now - dt).TotalMilliseconds;
                 }
                 catch (System.TimeoutException)
                 {
@@ -202,7 +201,7 @@ namespace Firmware
             if (signature != file.Header.CodeSignature)
             {
                 throw new InvalidFlashFileException("Chosen file does not fit to device...");
-            };
+            }
         }
 
         /// <summary>

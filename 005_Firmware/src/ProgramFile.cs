@@ -45,7 +45,7 @@ namespace Firmware
 
             Header.CodeSignature = ReadU32(headerarray, ref idx);
             Header.CodeVersion = ReadU32(headerarray, ref idx);
-            Header.CodeVersionString = ToVersionString(Header.CodeVersion); ;
+            Header.CodeVersionString = ToVersionString(Header.CodeVersion);
             Header.PackDate = ReadU32(headerarray, ref idx);
             Header.PackDateW = ToCSharpTime(Header.PackDate);
 
