@@ -66,7 +66,7 @@ namespace Firmware
         /// <summary>
         /// Bytes of register data sent per data write; 246 bytes is 123 registers.
         /// </summary>
-        protected const byte MB_MAX_FRAME_DATA_LENGHT = 246;
+        protected const byte MB_MAX_FRAME_DATA_LENGTH = 246;
         /// <summary>
         /// Running count of bytes handed out by cpBytetoUInt16; progress is computed from it, so it
         /// must be reset before each upload.
@@ -86,7 +86,7 @@ namespace Firmware
         {
             // High 16 bits are the major number and the low 16 bits are the minor number, padded
             // to two digits: 0x0002000A gives "2.10".
-            return ((ushort)(version >> 16)).ToString() + "." + ((ushort)(version & 0xffff)).ToString("D2");
+            return (version >> 16).ToString() + "." + (version & 0xffff).ToString("D2");
         }
 
         /// <summary>
@@ -101,9 +101,8 @@ namespace Firmware
                 try
                 {
                     _modbus.GetCodeSignature();
-                    TimeSpan ts = DateTime.Now - dt;
                     // The whole elapsed time in milliseconds: 1.2 s returns 1200.
-                    return (int)ts.TotalMilliseconds;
+                    return (int)(DateTime.Now - dt).TotalMilliseconds;
                 }
                 catch (System.TimeoutException)
                 {
@@ -116,11 +115,10 @@ namespace Firmware
 
         public void resetDeviceToBoot()
         {
-            const ushort address = 0xFBC4;
             const uint guardCode = 0;
             try
             {
-                _modbus.writeSecureRegister(address, (ulong)guardCode);
+                _modbus.writeSecureRegister(CS_Modbus.MOD_ADR_RESET_DEV_TO_BOOT, guardCode);
                 // Gives the device time to restart. The write may fail or time out because the
                 // device restarts, so those exceptions are ignored.
                 Thread.Sleep(3000);
@@ -138,10 +136,10 @@ namespace Firmware
             int leftBytes = dat.Length - index;
             ushort[] data;
 
-            if (leftBytes >= MB_MAX_FRAME_DATA_LENGHT)
+            if (leftBytes >= MB_MAX_FRAME_DATA_LENGTH)
             {
-                data = new ushort[MB_MAX_FRAME_DATA_LENGHT / 2];
-                NumTxBytes += MB_MAX_FRAME_DATA_LENGHT;
+                data = new ushort[MB_MAX_FRAME_DATA_LENGTH / 2];
+                NumTxBytes += MB_MAX_FRAME_DATA_LENGTH;
                 for (int i = 0; i < data.Length; i++)
                 {
                     data[i] = ToUInt16(dat, index);
@@ -160,11 +158,11 @@ namespace Firmware
                 }
                 if ((leftBytes & 1) == 1) // Byteanzahl ist ungerade
                 {
-                    byte[] data1 = new byte[2];
-                    data1[0] = dat[index];
-                    data1[1] = 0;
+                    byte[] lastPair = new byte[2];
+                    lastPair[0] = dat[index];
+                    lastPair[1] = 0;
                     // The last odd byte goes in the high half and the low half is zero.
-                    data[data.Length - 1] = ToUInt16(data1, 0);
+                    data[data.Length - 1] = ToUInt16(lastPair, 0);
                     index++;
                 }
             }
@@ -203,7 +201,7 @@ namespace Firmware
             if (signature != file.Header.CodeSignature)
             {
                 throw new InvalidFlashFileException("Chosen file does not fit to device...");
-            };
+            }
         }
 
         /// <summary>
@@ -258,16 +256,16 @@ namespace Firmware
                 using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
                     double proz = (double)100 / fs.Length;
-                    long Cnt1k = fs.Length / 240;
-                    if ((fs.Length % 240) > 0) Cnt1k++;
+                    long cntFrames = fs.Length / 240;
+                    if ((fs.Length % 240) > 0) cntFrames++;
                     // Rounded up to a whole block so that the last block reads zeros past the end
                     // of the file: 500 bytes give 3 blocks of 720 bytes.
-                    byte[] b = new byte[Cnt1k * 240];
-                    fs.Read(b, 0, (int)fs.Length);
+                    byte[] fileData = new byte[cntFrames * 240];
+                    fs.Read(fileData, 0, (int)fs.Length);
                     address = 0x8000000;
-                    while (dataBytePos < (Cnt1k * 240))
+                    while (dataBytePos < (cntFrames * 240))
                     {
-                        MemCopyBytesToMB(ref data, 0, ref b, dataBytePos, 240);
+                        MemCopyBytesToMB(ref data, 0, ref fileData, dataBytePos, 240);
                         _modbus.WriteFlash(address, data);
                         dataBytePos += 240;
                         address += 240;
