@@ -133,11 +133,11 @@ namespace VA500_ModbusLib
             // Register 2122 receives 1 for control via Modbus and 0 for local control.
             if (state)
             {
-                setU32(2122, 1);
+                setU32(VA500_ModBusDefs.MOD_ADR_REMOTE_CONNECTION_MODE, 1);
             }
             else
             {
-                setU32(2122, 0);
+                setU32(VA500_ModBusDefs.MOD_ADR_REMOTE_CONNECTION_MODE, 0);
             }
         }
         /// <summary>
@@ -146,7 +146,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public float getTemp()
         {
-            return (getFloat(1008));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_TEMP));
         }
         /// <summary>
         /// getTempMin
@@ -154,7 +154,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public float getTempMin()
         {
-            return (getFloat(1028));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_TEMPMin));
         }
         /// <summary>
         /// getTempMax
@@ -162,7 +162,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public float getTempMax()
         {
-            return (getFloat(1030));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_TEMPMax));
         }
         /// <summary>
         /// getTempAV
@@ -170,7 +170,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public float getTempAV()
         {
-            return (getFloat(1032));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_TEMPAV));
         }
         /// <summary>
         /// getTempRaw
@@ -178,7 +178,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public float getTempRaw()
         {
-            return (getFloat(0xF230));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_TEMP_RAW));
         }
         /// <summary>
         /// getNFlow
@@ -187,7 +187,7 @@ namespace VA500_ModbusLib
         /// <returns></returns>
         public float getNFlow()
         {
-            return (getFloat(0xF240));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_NFlow));
         }
 #region Velocity
 
@@ -198,7 +198,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public float getFlow()
         {
-            return (getFloat(1000));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_Flow));
         }
         /// <summary>
         /// getFlowMin
@@ -207,7 +207,7 @@ namespace VA500_ModbusLib
         /// <returns></returns>
         public float getFlowMin()
         {
-            return (getFloat(1020));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_FlowMin));
         }
         /// <summary>
         /// getFlowMax
@@ -216,7 +216,7 @@ namespace VA500_ModbusLib
         /// <returns></returns>
         public float getFlowMax()
         {
-            return (getFloat(1022));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_FlowMax));
         }
         /// <summary>
         /// getFlowAV
@@ -225,7 +225,7 @@ namespace VA500_ModbusLib
         /// <returns></returns>
         public float getFlowAV()
         {
-            return (getFloat(1024));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_FlowAV));
         }
         /// <summary>
         /// getI4_20mA
@@ -244,7 +244,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public uint getTouch()
         {
-            return (getU32(0xF244));
+            return (getU32(VA500_ModBusDefs.MOD_ADR_Touch));
         }
         /// <summary>
         /// getDisplay
@@ -254,7 +254,7 @@ namespace VA500_ModbusLib
         {
             bool state = false;
             // Only the value 1 counts as present.
-            if (getU32(0xF242) == 1)
+            if (getU32(VA500_ModBusDefs.MOD_ADR_Display) == 1)
             {
                 state = true;
             }
@@ -268,7 +268,7 @@ namespace VA500_ModbusLib
         {
             // The counter is split into an integer register and a float fraction. For example,
             // 1234 and 0.56 give 1234.56.
-            return ((double)getU32(1002) + (double)getFloat(1004));
+            return ((double)getU32(VA500_ModBusDefs.MOD_ADR_ConsumptionUP) + (double)getFloat(VA500_ModBusDefs.MOD_ADR_ConsumptionLO));
         }
         /// <summary>
         /// getConsumptionAV
@@ -276,7 +276,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public float getConsumptionAV()
         {
-            return (getFloat(1026));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_ConsumptionAV));
         }
         /// <summary>
         /// getConsumptionL
@@ -285,7 +285,7 @@ namespace VA500_ModbusLib
         public double getConsumptionL()
         {
             // This is the same split as getConsumption, for the second counter at 10002/10004.
-            return ((double)getU32(10002) + (double)getFloat(10004));
+            return ((double)getU32(VA500_ModBusDefs.MOD_ADR_ConsumptionLUP) + (double)getFloat(VA500_ModBusDefs.MOD_ADR_ConsumptionLLO));
         }
         /// <summary>
         /// getNVelocity
@@ -293,7 +293,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public float getNVelocity()
         {
-            return (getFloat(0xF23E));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_NVELOCITY));
         }
         /// <summary>
         /// getVelocity
@@ -303,7 +303,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public float getVelocity()
         {
-            return (getFloat(1006));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_VELOCITY));
         }
         /// <summary>
         /// getVelocityMin
@@ -311,7 +311,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public float getVelocityMin()
         {
-            return (getFloat(1034));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_VELOCITYMin));
         }
         /// <summary>
         /// getVelocityMax
@@ -319,7 +319,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public float getVelocityMax()
         {
-            return (getFloat(1036));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_VELOCITYMax));
         }
         /// <summary>
         /// getVelocityAV
@@ -327,7 +327,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public float getVelocityAV()
         {
-            return (getFloat(1038));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_VELOCITYAV));
         }
         /// <summary>
         /// getVelocityRaw
@@ -339,7 +339,7 @@ namespace VA500_ModbusLib
             // frequency, signal strength and raw-value getters behave the same way.
             try
             {
-                return (getFloat(0xF25C));
+                return (getFloat(VA500_ModBusDefs.MOD_ADR_VELOCITY_Raw));
             }
             catch
             {
@@ -354,7 +354,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public float getSupplyVoltage()
         {
-            return (getFloat(1012));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_SupplyVoltage));
         }
         /// <summary>
         /// getPCVTemp
@@ -362,21 +362,21 @@ namespace VA500_ModbusLib
         /// </summary>
         public float getPCBTemp()
         {
-            return (getFloat(1010));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_PCBTEMP));
         }
         /// <summary>
         /// getHeatPwr
         /// </summary>
         public float getHeatPwr()
         {
-            return (getFloat(0xF232));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_HEATPWR));
         }
         /// <summary>
         /// getIHeat
         /// </summary>
         public float getIHeat()
         {
-            return (getFloat(0xF236));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_IHEAT));
         }
         /// <summary>
         /// getPCB
@@ -384,7 +384,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public float getPCB()
         {
-            return (getFloat(0xF238));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_PCB));
         }
         /// <summary>
         /// getTHeat
@@ -392,7 +392,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public float getTHeat()
         {
-            return (getFloat(0xF23C));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_THEAT));
         }
         /// <summary>
         /// getCTR
@@ -400,7 +400,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public float getCTR()
         {
-            return (getFloat(0xF234));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_CTROUT));
         }
         #endregion
         #region Sensor specific values
@@ -410,7 +410,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public float getMaxSpeed()
         {
-            return (getFloat(1014));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_MAXSPEED));
         }
         /// <summary>
         /// getMaxFlow
@@ -418,22 +418,22 @@ namespace VA500_ModbusLib
         /// </summary>
         public float getMaxFlow()
         {
-            return (getFloat(1016));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_MAXFLOW));
         }
 
         #endregion
 #region "allgemeine Messwerte"
         public float getSensorSpecificValue_1()
         {
-            return(getFloat(0xF256));
+            return(getFloat(VA500_ModBusDefs.MOD_ADR_SPECIFIC_VAL_1));
         }
         public float getSensorSpecificValue_2()
         {
-            return (getFloat(0xF258));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_SPECIFIC_VAL_2));
         }
         public void setSensorSpecificValue_1(float Value)
         {
-            setSecureFloat(0xEAB0, Value);
+            setSecureFloat(VA500_ModBusDefs.MOD_ADR_WR_SPECIFIC_VAL_1, Value);
         }
             /// <summary>
             /// getFrequency
@@ -443,7 +443,7 @@ namespace VA500_ModbusLib
         {
             try
             {
-                return (getFloat(0xF25A));
+                return (getFloat(VA500_ModBusDefs.MOD_ADR_FREQ));
             }
             catch
             {
@@ -458,7 +458,7 @@ namespace VA500_ModbusLib
         {
             try
             {
-                return (getFloat(0xF25E));
+                return (getFloat(VA500_ModBusDefs.MOD_ADR_STRENGTH));
             }
             catch
             {
@@ -479,7 +479,7 @@ namespace VA500_ModbusLib
         {
             // Only the first match in this order is reported. Reordering these checks changes
             // which message a caller sees when several bits are set at once.
-            int en = (int)getU32(1018);
+            int en = (int)getU32(VA500_ModBusDefs.MOD_ADR_ERRORCODE);
             if (en == 0)
             {
                 return ("OK");
@@ -516,7 +516,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public uint getErrorcodeU32()
         {
-            return (getU32(1018));
+            return (getU32(VA500_ModBusDefs.MOD_ADR_ERRORCODE));
         }
 
         /// <summary>
@@ -536,7 +536,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public ulong getRTCountRaw()
         {
-            return (getU32(0x0E));
+            return (getU32(VA500_ModBusDefs.MOD_ADR_RTCOUNT));
         }
         /// <summary>
         /// getRTCount
@@ -546,7 +546,7 @@ namespace VA500_ModbusLib
         {
             // This splits the runtime in seconds into days, hours, minutes and seconds. For
             // example, 221950 s gives "2d 13h 39m 10s".
-            ulong c = getU32(0x0E);
+            ulong c = getU32(VA500_ModBusDefs.MOD_ADR_RTCOUNT);
             ulong time;
 
             string retstr;
@@ -565,27 +565,27 @@ namespace VA500_ModbusLib
 
         public float getPressure()
         {
-            return (getFloat(0x412));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_PRESSURE));
         }
         public float getPressureAbsolut()
         {
-            return (getFloat(0xF260));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_PRESS_ABSOLUT));
         }
         public float getPressureRelative()
         {
-            return (getFloat(0xF262));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_PRESS_RELATIVE));
         }
         public float getPressureMin()
         {
-            return (getFloat(0x414));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_PRESSUREMIN));
         }
         public float getPressureMax()
         {
-            return (getFloat(0x416));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_PRESSUREMAX));
         }
         public float getDeltaPressure()
         {
-            return (getFloat(0x420));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_DELTAPRESSURE));
         }
 
         /// <summary>
@@ -595,7 +595,7 @@ namespace VA500_ModbusLib
         {
             try
             {
-                return (getFloat(0xF252) );
+                return (getFloat(VA500_ModBusDefs.MOD_ADR_MAXLIFETIMETEMP) );
             }
             catch
             {
@@ -606,7 +606,7 @@ namespace VA500_ModbusLib
         {
             try
             {
-                return (getFloat(0xF254));
+                return (getFloat(VA500_ModBusDefs.MOD_ADR_MAXLIFETIMEPRE));
             }
             catch
             {
@@ -617,7 +617,7 @@ namespace VA500_ModbusLib
         {
             try
             {
-                return (getFloat(0x422));
+                return (getFloat(VA500_ModBusDefs.MOD_ADR_CONDENSATEHTR));
             }
             catch
             {
@@ -633,7 +633,7 @@ namespace VA500_ModbusLib
         {
             try
             {
-                return (getFloat(0x444));
+                return (getFloat(VA500_ModBusDefs.MOD_ADR_RAW_VALUE));
 
             }
             catch
@@ -647,7 +647,7 @@ namespace VA500_ModbusLib
         {
             try
             {
-                return (getFloat(0x43E));
+                return (getFloat(VA500_ModBusDefs.MOD_ADR_TEST_VALUE_8));
             }
             catch
             {
@@ -658,34 +658,34 @@ namespace VA500_ModbusLib
         public string getPartNum()
         {
             // "D8" pads with zeros to 8 digits. For example, 1234 gives "00001234".
-            return (getU32(12).ToString("D8"));
+            return (getU32(VA500_ModBusDefs.MOD_ADR_PARTNUM).ToString("D8"));
         }
         public void setPartNum(string pnum)
         {
             // The part number must parse as an int. A leading-zero string such as "00001234" is
             // accepted.
-            writeSecureRegister(0xEA78, (ulong)Convert.ToInt32(pnum));
+            writeSecureRegister(VA500_ModBusDefs.MOD_ADR_PARTNUM_WR, (ulong)Convert.ToInt32(pnum));
         }
 
         public string getVariant()
         {
-            return (getU32(30).ToString("D8"));
+            return (getU32(VA500_ModBusDefs.MOD_ADR_VARIANT).ToString("D8"));
         }
         public void setVariant(string pnum)
         {
-            writeSecureRegister(0xEA8C, (ulong)Convert.ToInt32(pnum));
+            writeSecureRegister(VA500_ModBusDefs.MOD_ADR_VARIANT_WR, (ulong)Convert.ToInt32(pnum));
         }
         public void setCalDate(DateTime date)
         {
-            writeSecureRegister(0xEA74, (ulong)ToUnixtime(date));
+            writeSecureRegister(VA500_ModBusDefs.MOD_ADR_CAL_DATE_WR, (ulong)ToUnixtime(date));
         }
         public DateTime getCalDate()
         {
-            return (ToCSharpTime(getU32(10)));
+            return (ToCSharpTime(getU32(VA500_ModBusDefs.MOD_ADR_CAL_DATE)));
         }
         public DateTime getNextCalDate()
         {
-            return (ToCSharpTime(getU32(0x80E)));
+            return (ToCSharpTime(getU32(VA500_ModBusDefs.MOD_ADR_NextCalDate)));
         }
 
         /// <summary>
@@ -705,13 +705,13 @@ namespace VA500_ModbusLib
             RT += Convert.ToUInt64(diff.TotalSeconds);
             // The date register is written before the runtime target. A failure on the second
             // write leaves only the date updated.
-            this.setU32(0x80E, (uint)ToUnixtime(date));
-            this.setU32(0x810, (uint)RT);
+            this.setU32(VA500_ModBusDefs.MOD_ADR_NextCalDate, (uint)ToUnixtime(date));
+            this.setU32(VA500_ModBusDefs.MOD_ADR_NextCalRunCnt, (uint)RT);
         }
         public string getBrandName()
         {
             ushort[] re = new ushort[4];
-            re = this.ReadHoldingRegisters(22, 4);
+            re = this.ReadHoldingRegisters(VA500_ModBusDefs.MOD_ADR_BRANDNAME, 4);
             
             return(MBDataToString(re));
         }
@@ -729,7 +729,7 @@ namespace VA500_ModbusLib
             try
             {
                 ushort[] re = new ushort[4];
-                re = this.ReadHoldingRegisters(0x20, 4);
+                re = this.ReadHoldingRegisters(VA500_ModBusDefs.MOD_ADR_COMPANYNAME, 4);
 
                 return (MBDataToString(re));
             }
@@ -743,7 +743,7 @@ namespace VA500_ModbusLib
         {
             try
             {
-                return (getU32(42));
+                return (getU32(VA500_ModBusDefs.MOD_ADR_ExtSensorSerial));
             }
             catch
             {
@@ -755,7 +755,7 @@ namespace VA500_ModbusLib
         {
             try
             {
-                return (ToVersionString(this.ReadHoldingRegisters(44, 2)));
+                return (ToVersionString(this.ReadHoldingRegisters(VA500_ModBusDefs.MOD_ADR_ExtSensorSwV, 2)));
             }
             catch
             {
@@ -766,7 +766,7 @@ namespace VA500_ModbusLib
         {
             try
             {
-                return (ToVersionString(this.ReadHoldingRegisters(46, 2)));
+                return (ToVersionString(this.ReadHoldingRegisters(VA500_ModBusDefs.MOD_ADR_ExtSensorHwV, 2)));
             }
             catch
             {
@@ -782,14 +782,14 @@ namespace VA500_ModbusLib
             // serial.
             cs = (ulong)Convert.ToInt32(this.getSerial());
             cs = ~cs;
-            this.writeSecureRegister(0xFBBC, cs);
+            this.writeSecureRegister(VA500_ModBusDefs.MOD_ADR_FACTORYMODE, cs);
         }
   
         public void ClearEEProm()
         {
             ulong cs;
             cs = (ulong)Convert.ToInt32(this.getSerial());
-            this.writeSecureRegister(0xFBDC, cs);
+            this.writeSecureRegister(VA500_ModBusDefs.MOD_ADR_CLEAR_EEPROM, cs);
         }
         public void SetPassword(string Password)
         {
@@ -799,24 +799,24 @@ namespace VA500_ModbusLib
             // and longer passwords are cut to four characters. BitConverter throws
             // ArgumentException if there are fewer than four bytes.
             p = System.BitConverter.ToUInt32(System.Text.Encoding.ASCII.GetBytes(Password), 0);
-            this.writeSecureRegister(0xEA9C, p);
+            this.writeSecureRegister(VA500_ModBusDefs.MOD_ADR_PASSWORD, p);
         }
         public void SetSWOptions(uint Options)
         {
-            this.writeSecureRegister(0xEAA0,Options);
+            this.writeSecureRegister(VA500_ModBusDefs.MOD_ADR_SetSWOptions,Options);
         }
 
         public uint getSWOptions()
         {
-            return (this.getU32(40));
+            return (this.getU32(VA500_ModBusDefs.MOD_ADR_SWOPTIONS));
         }
         public void ActivateSWOption(uint OptionCode)
         {
-            this.writeSecureRegister(0xEAA4, OptionCode);
+            this.writeSecureRegister(VA500_ModBusDefs.MOD_ADR_ActivateSWOption, OptionCode);
         }
         public void SetConditioningTime(uint Seconds)
         {
-            this.writeSecureRegister(0xFBE0, Seconds);
+            this.writeSecureRegister(VA500_ModBusDefs.MOD_ADR_CONDITIONINGTIME, Seconds);
         }
 
         /// <summary>
@@ -825,60 +825,60 @@ namespace VA500_ModbusLib
         /// </summary>
         public void SetRAmbientPt(float Ptx)
         {
-            this.setSecureFloat(0xEC74, Ptx);
+            this.setSecureFloat(VA500_ModBusDefs.MOD_ADR_RAMBPT, Ptx);
         }
         public float GetRAmbientPt()
         {
-            return (getFloat(0xEC74));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_RAMBPT));
         }
         public void SetRHeatPt(float Ptx)
         {
-            this.setSecureFloat(0xEC78, Ptx);
+            this.setSecureFloat(VA500_ModBusDefs.MOD_ADR_RHEATPT, Ptx);
         }
         public float GetRHeatPt()
         {
-            return (getFloat(0xEC78));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_RHEATPT));
         }
         public void CalibrateDirection()
         {
-            this.setU32(0xEE98, 0);
+            this.setU32(VA500_ModBusDefs.MOD_ADR_CAL_DIRECTION, 0);
         }
         public float GetDirectionCalVal()
         {
-            return (getFloat(0xEE98));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_CAL_DIRECTION));
         }
         public bool GetDirectionLR()
         {
-            return (getU32(0xEE96) != 0);
+            return (getU32(VA500_ModBusDefs.MOD_ADR_DIRECTION_LR) != 0);
         }
         public void SetDirectionLR(bool L_R)
         {
-            setU32(0xEE96, (uint)(L_R == true ? 1 : 0));
+            setU32(VA500_ModBusDefs.MOD_ADR_DIRECTION_LR, (uint)(L_R == true ? 1 : 0));
         }
         public float GetDirection()
         {
-            return (getFloat(0xF24E));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_DIRECTION));
         }
         public float GetDirectionValue()
         {
-            return (getFloat(0xF250));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_DIRECTIONVALUE));
         }
         #endregion
 
 #region "Optionparameter"
         public void setOptionBoardHwVersion(string version)
         {
-            writeSecureRegister(0xEA90, VersionStringToUlong(version));
+            writeSecureRegister(VA500_ModBusDefs.MOD_ADR_OPTIONBOARD_HWV_WR, VersionStringToUlong(version));
         }
         public string getOptionBoardHwVersion()
         {
-            return ToVersionString(this.ReadHoldingRegisters(36, 2));
+            return ToVersionString(this.ReadHoldingRegisters(VA500_ModBusDefs.MOD_ADR_OPTIONBOARD_HWV_, 2));
         }
         public float GetShaftLength()
         {
             try
             {
-                return(getFloat(48));
+                return(getFloat(VA500_ModBusDefs.MOD_ADR_RD_SHAFTLENGTH));
             }
             catch
             {
@@ -888,11 +888,11 @@ namespace VA500_ModbusLib
 
         public void SetShaftLength(float ShaftLength)
         {
-            this.setSecureFloat(0xEAC0, ShaftLength);
+            this.setSecureFloat(VA500_ModBusDefs.MOD_ADR_WR_SHAFTLENGTH, ShaftLength);
         }
         public void SetThreadType(uint ThreadType)
         {
-            this.writeSecureRegister(0xEAC4, ThreadType);
+            this.writeSecureRegister(VA500_ModBusDefs.MOD_ADR_WR_THREADTYPE, ThreadType);
         }
 
 
@@ -900,7 +900,7 @@ namespace VA500_ModbusLib
         {
             try
             {
-                return(getU32(50));
+                return(getU32(VA500_ModBusDefs.MOD_ADR_RD_THREADTYPE));
             }
             catch
             {
@@ -914,7 +914,7 @@ namespace VA500_ModbusLib
             {
                 uint value;
                 String result;
-                value = getU32(52);
+                value = getU32(VA500_ModBusDefs.MOD_ADR_RD_SERIAL_OEM);
                 result = value.ToString("D8");
                 return (result);
             }
@@ -926,24 +926,24 @@ namespace VA500_ModbusLib
 
         public void SetSerial_OEM(uint Serial)
         {
-            this.writeSecureRegister(0xEAC8, Serial);
+            this.writeSecureRegister(VA500_ModBusDefs.MOD_ADR_WR_SERIAL_OEM, Serial);
         }
 
         public void VD5xxStartCapture()
         {
-            this.setU32(0xEE9A, 1);
+            this.setU32(VA500_ModBusDefs.MOD_ADR_VD5xxCaptureRawON, 1);
         }
         public bool VD5xxGetCaptureState()
         {
-            return (getU32(0xEE9A) != 0);
+            return (getU32(VA500_ModBusDefs.MOD_ADR_VD5xxCaptureRawON) != 0);
         }
         public uint VD5xxGetNumberOfSamples()
         {
-            return (this.getU32(0xEE9C));
+            return (this.getU32(VA500_ModBusDefs.MOD_ADR_VD5xxSampleCnt));
         }
         public ushort[] VD5xxGetRawData(ushort n)
         {
-            return(this.ReadHoldingRegisters(0xEE9E,n));
+            return(this.ReadHoldingRegisters(VA500_ModBusDefs.MOD_ADR_VD5xxGetRawData,n));
         }
 
 
@@ -955,7 +955,7 @@ namespace VA500_ModbusLib
         {
             bool state = false;
             // Any nonzero value counts as DHCP enabled.
-            if (getU32(0xC80) != 0)
+            if (getU32(VA500_ModBusDefs.MOD_ADR_ETH_DHCP) != 0)
             {
                 state = true;
             }
@@ -968,15 +968,15 @@ namespace VA500_ModbusLib
             {
                 state = 1;
             }
-            setU32(0xC80, state);
+            setU32(VA500_ModBusDefs.MOD_ADR_ETH_DHCP, state);
         }
 
         //Control Mac-Address
         public uint[] GetMac()
         {
             uint[] mac = new uint[2];
-            mac[0] = getU32(0xC82);
-            mac[1] = getU32(0xC84);
+            mac[0] = getU32(VA500_ModBusDefs.MOD_ADR_ETH_Mac_0);
+            mac[1] = getU32(VA500_ModBusDefs.MOD_ADR_ETH_Mac_1);
             return (mac);
         }
         /// <summary>
@@ -985,56 +985,56 @@ namespace VA500_ModbusLib
         /// </summary>
         public void SetMac(uint[] mac)
         {
-            this.writeSecureRegister(0xEA94,mac[0]);
-            this.writeSecureRegister(0xEA98,mac[1]);
+            this.writeSecureRegister(VA500_ModBusDefs.MOD_ADR_ETH_Mac_0_wr,mac[0]);
+            this.writeSecureRegister(VA500_ModBusDefs.MOD_ADR_ETH_Mac_1_wr,mac[1]);
         }
 
         //Control local ip
         public uint GetIpAddress()
         {
             uint IpAddress;
-            IpAddress = getU32(0xC86);
+            IpAddress = getU32(VA500_ModBusDefs.MOD_ADR_ETH_IP);
             return (IpAddress);
         }
         public void SetIpAddress(uint ipAddress)
         {
-            setU32(0xC86, ipAddress);
+            setU32(VA500_ModBusDefs.MOD_ADR_ETH_IP, ipAddress);
         }
 
         //Control network mask
         public uint GetMask()
         {
             uint mask;
-            mask = getU32(0xC88);
+            mask = getU32(VA500_ModBusDefs.MOD_ADR_ETH_Mask);
             return (mask);
         }
         public void SetMask(uint mask)
         {
-            setU32(0xC88, mask);
+            setU32(VA500_ModBusDefs.MOD_ADR_ETH_Mask, mask);
         }
 
         //Control Gateway
         public uint GetGateway()
         {
             uint gateway;
-            gateway = this.getU32(0xC8A);
+            gateway = this.getU32(VA500_ModBusDefs.MOD_ADR_ETH_Gateway);
             return (gateway);
         }
         public void SetGateway(uint gateway)
         {
-            this.setU32(0xC8A, gateway);
+            this.setU32(VA500_ModBusDefs.MOD_ADR_ETH_Gateway, gateway);
         }
 
         //Control Dns
         public uint GetDns()
         {
             uint Dns;
-            Dns = this.getU32(0xC8C);
+            Dns = this.getU32(VA500_ModBusDefs.MOD_ADR_ETH_Dns);
             return (Dns);
         }
         public void SetDns(uint dns)
         {
-            setU32(0xC8C, dns);
+            setU32(VA500_ModBusDefs.MOD_ADR_ETH_Dns, dns);
         }
             /// <summary>
             /// GetHostName
@@ -1043,7 +1043,7 @@ namespace VA500_ModbusLib
             public string GetHostName()
         {
             ushort[] re = new ushort[8];
-            re = this.ReadHoldingRegisters(0xC8E, 8);
+            re = this.ReadHoldingRegisters(VA500_ModBusDefs.MOD_ADR_ETH_HostName, 8);
             return (MBDataToString(re));
         }
         /// <summary>
@@ -1054,35 +1054,35 @@ namespace VA500_ModbusLib
             // StringToMBData decides the register count, and nothing limits it to the 8 registers
             // that GetHostName reads back.
             ushort[] rb = StringToMBData(hostName);
-            this.WriteMultipleRegisters(0xC8E, rb);
+            this.WriteMultipleRegisters(VA500_ModBusDefs.MOD_ADR_ETH_HostName, rb);
         }
 
         //Control Modbus Tcp port
         public uint GetMBTCPUI()
         {
             uint UI;
-            UI = getU32(0xC96);
+            UI = getU32(VA500_ModBusDefs.MOD_ADR_ETH_MBTCPUI);
             return (UI);
         }
         public void SetMBTCPUI(uint UI)
         {
-            setU32(0xC96, UI);
+            setU32(VA500_ModBusDefs.MOD_ADR_ETH_MBTCPUI, UI);
         }
 
         //Control Modbus Tcp port
         public uint GetMBTCPPort()
         {
             uint port;
-            port = getU32(0xC98);
+            port = getU32(VA500_ModBusDefs.MOD_ADR_ETH_MBTCPPort);
             return (port);
         }
         public void SetMBTCPPort(uint port)
         {
-            setU32(0xC98, port);
+            setU32(VA500_ModBusDefs.MOD_ADR_ETH_MBTCPPort, port);
         }
         public UInt16 GetMBTCWordOrder()
         {
-            return (getU16(0xC9A));
+            return (getU16(VA500_ModBusDefs.MOD_ADR_ETH_MBTCORDER));
         }
         /// <summary>
         /// SetMBTWordOrder
@@ -1091,15 +1091,15 @@ namespace VA500_ModbusLib
         {
             // This writes one register directly, the same as setU16 would.
             UInt16[] record = { WordOrder };
-            this.WriteMultipleRegisters(0xC9A, record);
+            this.WriteMultipleRegisters(VA500_ModBusDefs.MOD_ADR_ETH_MBTCORDER, record);
         }
         public UInt16 GetMBTCPTimeOut()
         {
-            return (getU16(0xC9C));
+            return (getU16(VA500_ModBusDefs.MOD_ADR_ETH_MBTCPTOUT));
         }
         public void SetMBTCPTimeOut(UInt16 TimeOut)
         {
-            setU16(0xC9C, TimeOut);
+            setU16(VA500_ModBusDefs.MOD_ADR_ETH_MBTCPTOUT, TimeOut);
         }
         #endregion
         #region MBus
@@ -1115,7 +1115,7 @@ namespace VA500_ModbusLib
             ushort[] re = new ushort[12 ];
             MBusDat dat = new MBusDat();
 
-            re = this.ReadHoldingRegisters(3000 , 12 );
+            re = this.ReadHoldingRegisters(VA500_ModBusDefs.MOD_ADR_MBUS_DAT , 12 );
             dat.PrimAdr = (byte)RdU32(re, ref p);
             dat.Id = HexToHexString(RdU32(re, ref p));
             dat.Medium = (byte)RdU32(re, ref p);
@@ -1144,7 +1144,7 @@ namespace VA500_ModbusLib
             this.WrU32(ref reg, ref p, StringToMfc(dat.Mfc));
             // true is written as 1 and false as 0.
             this.WrU32(ref reg, ref p, (uint)(dat.Units_as_String == true ? 1 : 0));
-            this.WriteMultipleRegisters(3000, reg);
+            this.WriteMultipleRegisters(VA500_ModBusDefs.MOD_ADR_MBUS_DAT, reg);
 
         }
         /// <summary>
@@ -1209,7 +1209,7 @@ namespace VA500_ModbusLib
             ushort[] re = new ushort[2 + 20*4 ];
             List<MBusVal> dat = new List<MBusVal>();
 
-            re = this.ReadHoldingRegisters(3012, 2 +  20 * 4);
+            re = this.ReadHoldingRegisters(VA500_ModBusDefs.MOD_ADR_MBUS_VAL, 2 +  20 * 4);
             int no = (ushort)RdU32(re, ref p);
             // The stored count is trusted as is. A count above 20 would read past the 82
             // registers.
@@ -1242,7 +1242,7 @@ namespace VA500_ModbusLib
                 this.WrU32(ref reg, ref p, dat[j].unitIdx);
                 j++;
             }
-            this.WriteMultipleRegisters(3012, reg);
+            this.WriteMultipleRegisters(VA500_ModBusDefs.MOD_ADR_MBUS_VAL, reg);
 
         }
         /// <summary>
@@ -1254,7 +1254,7 @@ namespace VA500_ModbusLib
             // Only the low word of the 32-bit register is set, and the high word is written as 0.
             ushort[] reg = new ushort[2];
             reg[1] = (ushort)addr;
-            this.WriteMultipleRegisters(3000, reg);
+            this.WriteMultipleRegisters(VA500_ModBusDefs.MOD_ADR_MBUS_ADDR, reg);
         }
         /// <summary>
         /// GetMBusPrimaryAddress
@@ -1263,7 +1263,7 @@ namespace VA500_ModbusLib
         public byte GetMBusPrimaryAddress()
         {
             ushort[] re = new ushort[2];
-            re = this.ReadHoldingRegisters(3000, 2);
+            re = this.ReadHoldingRegisters(VA500_ModBusDefs.MOD_ADR_MBUS_ADDR, 2);
             return ((Byte)re[1]);
         }
         /// <summary>
@@ -1278,7 +1278,7 @@ namespace VA500_ModbusLib
             int val = Int32.Parse(ID, System.Globalization.NumberStyles.HexNumber);
             reg[0] = (UInt16)(val >> 16);
             reg[1] = (UInt16)(val);
-            this.WriteMultipleRegisters(3002, reg);
+            this.WriteMultipleRegisters(VA500_ModBusDefs.MOD_ADR_MBUS_ID1, reg);
         }
         /// <summary>
         /// GetMBusID
@@ -1287,7 +1287,7 @@ namespace VA500_ModbusLib
         public string GetMBusID()
         {
             UInt16[] record = { 0, 0 };
-            record = this.ReadHoldingRegisters(3002, 2);
+            record = this.ReadHoldingRegisters(VA500_ModBusDefs.MOD_ADR_MBUS_ID1, 2);
             // The first register is the high word. For example, 0x1234 and 0x5678 give "12345678".
             // "X8" pads with zeros to 8 digits.
             string ir = ((UInt32)(record[1] + (record[0] << 16))).ToString("X8");
@@ -1302,7 +1302,7 @@ namespace VA500_ModbusLib
         {
             ushort[] reg = new ushort[2];
             reg[1] = (ushort)medium;
-            this.WriteMultipleRegisters(3004, reg);
+            this.WriteMultipleRegisters(VA500_ModBusDefs.MOD_ADR_MBUS_MEDIUM, reg);
         }
         /// <summary>
         /// GetMBusMedium()
@@ -1311,7 +1311,7 @@ namespace VA500_ModbusLib
         public byte GetMBusMedium()
         {
             ushort[] re = new ushort[2];
-            re = this.ReadHoldingRegisters(3004, 2);
+            re = this.ReadHoldingRegisters(VA500_ModBusDefs.MOD_ADR_MBUS_MEDIUM, 2);
             return ((Byte)re[1]);
         }
         /// <summary>
@@ -1322,7 +1322,7 @@ namespace VA500_ModbusLib
         {
             ushort[] reg = new ushort[2];
             reg[1] = (ushort)br;
-            this.WriteMultipleRegisters(3006, reg);
+            this.WriteMultipleRegisters(VA500_ModBusDefs.MOD_ADR_MBUS_BR, reg);
         }
         /// <summary>
         /// GetMBusBaudrate
@@ -1331,7 +1331,7 @@ namespace VA500_ModbusLib
         public byte GetMBusBaudrate()
         {
             ushort[] re = new ushort[2];
-            re = this.ReadHoldingRegisters(3006, 2);
+            re = this.ReadHoldingRegisters(VA500_ModBusDefs.MOD_ADR_MBUS_BR, 2);
             return ((Byte)re[1]);
         }
         /// <summary>
@@ -1350,7 +1350,7 @@ namespace VA500_ModbusLib
             value += (ushort)(mfc[2] - 0x40);
 
             reg[1] = value;
-            this.WriteMultipleRegisters(3008, reg);
+            this.WriteMultipleRegisters(VA500_ModBusDefs.MOD_ADR_MBUS_MFC, reg);
         }
         /// <summary>
         /// GetMBusMFC
@@ -1359,7 +1359,7 @@ namespace VA500_ModbusLib
         public string GetMBusMFC()
         {
             ushort[] re = new ushort[2];
-            re = this.ReadHoldingRegisters(3008, 2);
+            re = this.ReadHoldingRegisters(VA500_ModBusDefs.MOD_ADR_MBUS_MFC, 2);
             string fmc;
             char[] mfc = new char[3];
             // This uses the same decoding as MfcToString, with 0 reported as "Unknown".
@@ -1384,7 +1384,7 @@ namespace VA500_ModbusLib
             // as they are.
             ushort[] reg = new ushort[2];
             reg[1] = (ushort)Num;
-            this.WriteMultipleRegisters(3012, reg);
+            this.WriteMultipleRegisters(VA500_ModBusDefs.MOD_ADR_MBUS_N_VALUES, reg);
         }
 
         /// <summary>
@@ -1394,7 +1394,7 @@ namespace VA500_ModbusLib
         public int getNumOfMBusValues()
         {
             ushort[] re = new ushort[2];
-            re = this.ReadHoldingRegisters(3012, 2);
+            re = this.ReadHoldingRegisters(VA500_ModBusDefs.MOD_ADR_MBUS_N_VALUES, 2);
             return ((int)re[1]);
         }
         /// <summary>
@@ -1440,7 +1440,7 @@ namespace VA500_ModbusLib
             ushort[] re = new ushort[2];
             ProfiDat dat = new ProfiDat();
 
-            re = this.ReadHoldingRegisters(3400, 2);
+            re = this.ReadHoldingRegisters(VA500_ModBusDefs.MOD_ADR_PROFI_DAT, 2);
             dat.StatAddr = (byte)RdU32(re, ref p);
             return (dat);
 
@@ -1455,7 +1455,7 @@ namespace VA500_ModbusLib
             int p = 0;
 
             this.WrU32(ref reg, ref p, (uint)dat.StatAddr);
-            this.WriteMultipleRegisters(3400, reg);
+            this.WriteMultipleRegisters(VA500_ModBusDefs.MOD_ADR_PROFI_DAT, reg);
 
         }
 
@@ -1470,7 +1470,7 @@ namespace VA500_ModbusLib
             ushort[] re = new ushort[2 + 20 * 4];
             List<ProfiVal> dat = new List<ProfiVal>();
 
-            re = this.ReadHoldingRegisters(3402, 2 + 20 * 4);
+            re = this.ReadHoldingRegisters(VA500_ModBusDefs.MOD_ADR_PROFI_VAL, 2 + 20 * 4);
             int no = (ushort)RdU32(re, ref p);
             for (int i = 0; i < no; i++)
             {
@@ -1501,7 +1501,7 @@ namespace VA500_ModbusLib
                 this.WrU32(ref reg, ref p, dat[j].unitIdx);
                 j++;
             }
-            this.WriteMultipleRegisters(3402, reg);
+            this.WriteMultipleRegisters(VA500_ModBusDefs.MOD_ADR_PROFI_VAL, reg);
 
         }
         #endregion
@@ -1517,11 +1517,11 @@ namespace VA500_ModbusLib
             // This is a single register, so values above 65535 lose their upper bits.
             ushort[] re = new ushort[1];
             re[0] = (ushort)value;
-            this.WriteMultipleRegisters(0x7D7, re);
+            this.WriteMultipleRegisters(VA500_ModBusDefs.MOD_ADR_BackLight_SET, re);
         }
         public uint getBlBrightness()
         {
-            return (this.getU16(0x7D7));
+            return (this.getU16(VA500_ModBusDefs.MOD_ADR_BackLight_SET));
         }
         /// <summary>
         /// The register layout is: timeout in the high byte, bit 0 for rotate, bit 1 for dim, bit 2
@@ -1551,7 +1551,7 @@ namespace VA500_ModbusLib
             {
                 re[0] |= (ushort)0x0004;
             }
-            this.WriteMultipleRegisters(2006, re);
+            this.WriteMultipleRegisters(VA500_ModBusDefs.MOD_ADR_ROTATELCD, re);
         }
 
         /// <summary>
@@ -1560,23 +1560,23 @@ namespace VA500_ModbusLib
         /// </summary>
         public uint getRotateLCD()
         {
-            if ((this.getU16(2006) & 1) == 1)
+            if ((this.getU16(VA500_ModBusDefs.MOD_ADR_ROTATELCD) & 1) == 1)
                 return (1);
             return (0);
         }
         public uint getDimLCD()
         {
-            if ((this.getU16(2006) & 2) == 2)
+            if ((this.getU16(VA500_ModBusDefs.MOD_ADR_ROTATELCD) & 2) == 2)
                 return (1);
             return (0);
         }
         public byte getToutLCD()
         {
-            return ((byte)(this.getU16(2006) >> 8));
+            return ((byte)(this.getU16(VA500_ModBusDefs.MOD_ADR_ROTATELCD) >> 8));
         }
         public uint getKeyLock()
         {
-            if ((this.getU16(2006) & 4) == 4)
+            if ((this.getU16(VA500_ModBusDefs.MOD_ADR_ROTATELCD) & 4) == 4)
                 return (1);
             return (0);
         }
@@ -1592,7 +1592,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public void setGasIndex(uint index)
         {
-            this.setU32(0x7EC, index);
+            this.setU32(VA500_ModBusDefs.MOD_ADR_GASINDEX, index);
         }
 
         public uint getGasIndex()
@@ -1600,16 +1600,16 @@ namespace VA500_ModbusLib
             // This gives the device up to 3 s to leave the busy state before the gas index is
             // read, so a value written just before is not read back stale.
             this.WaitWhileBusy(3);
-            return (this.getU32(0x7EC));
+            return (this.getU32(VA500_ModBusDefs.MOD_ADR_GASINDEX));
         }
 
         public void setGasSubType(uint SubType)
         {
-            this.setU32(0x7EE, SubType);
+            this.setU32(VA500_ModBusDefs.MOD_ADR_GASSUBTYPE, SubType);
         }
         public uint getGasSubType()
         {
-            return (this.getU32(0x7EE));
+            return (this.getU32(VA500_ModBusDefs.MOD_ADR_GASSUBTYPE));
         }
 
         /// <summary>
@@ -1622,12 +1622,12 @@ namespace VA500_ModbusLib
 
             x = to << 16;
             x += from;
-            writeSecureRegister(0xFBCC, x);
+            writeSecureRegister(VA500_ModBusDefs.MOD_ADR_COPYCURVE, x);
         }
 
         public void DeleteCalCurve(uint Curve)
         {
-            writeSecureRegister(0xFBD0, Curve);
+            writeSecureRegister(VA500_ModBusDefs.MOD_ADR_DELETECURVE, Curve);
         }
 
         /// <summary>
@@ -1644,7 +1644,7 @@ namespace VA500_ModbusLib
             b2[0] = No;
             Buffer.BlockCopy(b, 0, b2, 2, b.Length * 2);
 
-            WriteMultipleRegisters(0xEE62, b2);
+            WriteMultipleRegisters(VA500_ModBusDefs.MOD_ADR_SETGASNAME, b2);
         }
             /// <summary>
             /// getGasName
@@ -1662,7 +1662,7 @@ namespace VA500_ModbusLib
             ushort[] data;
             try
             {
-                data = this.ReadHoldingRegisters((ushort)(2500 + offset), 8);
+                data = this.ReadHoldingRegisters((ushort)(VA500_ModBusDefs.MOD_ADR_GASNAMES + offset), 8);
             }
             catch
             {
@@ -1696,7 +1696,7 @@ namespace VA500_ModbusLib
 
         public void startCal()
         {
-            this.writeSecureRegister(0xFBC8, 1);
+            this.writeSecureRegister(VA500_ModBusDefs.MOD_ADR_STARTCAL, 1);
         }
 
         /// <summary>
@@ -1711,7 +1711,7 @@ namespace VA500_ModbusLib
             b[1] = No;
             WrFloat(ref b, ref p, raw);
             WrFloat(ref b, ref p, velocity);
-            this.WriteMultipleRegisters(0xEE5E, b);
+            this.WriteMultipleRegisters(VA500_ModBusDefs.MOD_ADR_SETCALPNT, b);
         }
 
         /// <summary>
@@ -1728,7 +1728,7 @@ namespace VA500_ModbusLib
                 int p = 0;
                 uint l = 20;
                 ushort[] b;
-                b = this.ReadHoldingRegisters(0xEE5E, 80);
+                b = this.ReadHoldingRegisters(VA500_ModBusDefs.MOD_ADR_GETSTDCALPNT, 80);
                 if (Pnts <= 20)
                 {
                     l = Pnts;
@@ -1740,7 +1740,7 @@ namespace VA500_ModbusLib
                 if (Pnts > 20)
                 {
                     p = 0;
-                    ushort[] b2 = this.ReadHoldingRegisters(0xEE60, 80);
+                    ushort[] b2 = this.ReadHoldingRegisters(VA500_ModBusDefs.MOD_ADR_GETEXTCALPNT, 80);
                     // For example, Pnts = 25 takes 20 points from the first block and 5 from the
                     // second.
                     for (int i = 0; i < Pnts - 20; i++)
@@ -1762,7 +1762,7 @@ namespace VA500_ModbusLib
             int p = 0;
             ushort[] b;
 
-            b = this.ReadHoldingRegisters(0xEE48, 22);
+            b = this.ReadHoldingRegisters(VA500_ModBusDefs.MOD_ADR_CALCON, 22);
             data.RefPressure = RdFloat(b, ref p);
             data.RefTemp = RdFloat(b, ref p);
             data.Diameter = RdFloat(b, ref p);
@@ -1797,7 +1797,7 @@ namespace VA500_ModbusLib
             WrU32(ref b, ref p, data.CalType);
             WrFloat(ref b, ref p, data.MinSpeed);
             WrU32(ref b, ref p, data.CalMethodVerion);
-            this.WriteMultipleRegisters(0xEE48, b);
+            this.WriteMultipleRegisters(VA500_ModBusDefs.MOD_ADR_CALCON, b);
         }
 
         /// <summary>
@@ -1816,7 +1816,7 @@ namespace VA500_ModbusLib
             uint code = UNLOCKED;
             try
             {
-                this.writeSecureRegister(0xEC5C, code);
+                this.writeSecureRegister(VA500_ModBusDefs.MOD_ADR_GASLOCKSTATE, code);
             }
             catch (InvalidOperationException)
             {
@@ -1829,7 +1829,7 @@ namespace VA500_ModbusLib
             uint code = LOCKED;
             try
             {
-                this.writeSecureRegister(0xEC5C,code);
+                this.writeSecureRegister(VA500_ModBusDefs.MOD_ADR_GASLOCKSTATE,code);
             }
 			catch(InvalidOperationException)
             {
@@ -1846,7 +1846,7 @@ namespace VA500_ModbusLib
         {
             byte[] rb = new byte[4];
             byte[] res = new byte[4];
-            rb = BitConverter.GetBytes(getFloat( 0xEC5C));
+            rb = BitConverter.GetBytes(getFloat( VA500_ModBusDefs.MOD_ADR_GASLOCKSTATE));
             for(int i=0;i<4;i++)
             {
                 res[3-i] = rb[i];
@@ -1859,7 +1859,7 @@ namespace VA500_ModbusLib
 
             // Any value other than the two codes reports false, so an unknown state reads as
             // unlocked.
-            switch(getU32(0xEC5C))
+            switch(getU32(VA500_ModBusDefs.MOD_ADR_GASLOCKSTATE))
             {
                 case LOCKED:
                     result = true;
@@ -1875,7 +1875,7 @@ namespace VA500_ModbusLib
         {
             try
             {
-                return (getU32(0xEE90));
+                return (getU32(VA500_ModBusDefs.MOD_ADR_GASLOCKSTATES));
             }
             catch
             {
@@ -1887,7 +1887,7 @@ namespace VA500_ModbusLib
         {
             try
             {
-                this.setFloat(0xEE92, PwrZP);
+                this.setFloat(VA500_ModBusDefs.MOD_ADR_PWRZP, PwrZP);
             }
             catch
             {
@@ -1902,7 +1902,7 @@ namespace VA500_ModbusLib
         {
             try
             {
-                return (getFloat(0xEE92));
+                return (getFloat(VA500_ModBusDefs.MOD_ADR_PWRZP));
             }
             catch
             {
@@ -1921,7 +1921,7 @@ namespace VA500_ModbusLib
             b[4] = set.WordOrder;
             b[5] = set.Term;
 
-            this.WriteMultipleRegisters(2000, b);
+            this.WriteMultipleRegisters(VA500_ModBusDefs.MOD_ADR_MODBUS_SETTING, b);
         }
 
         public Rs485Setting getRs485()
@@ -1931,7 +1931,7 @@ namespace VA500_ModbusLib
 
             // This reads six single registers. Each field is masked to its valid bits: baud 3
             // bits, parity 2, stop 1, termination 1. WordOrder is not masked.
-            b = ReadHoldingRegisters(2000, 6);
+            b = ReadHoldingRegisters(VA500_ModBusDefs.MOD_ADR_MODBUS_SETTING, 6);
             r.ID = (byte)b[0];
             r.Baud = (byte)(b[1] & 7);
             r.Par = (byte)(b[2] & 3);
@@ -1950,7 +1950,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public void setZeroPointSet(uint dat)
         {
-            this.setU32(0x806, dat);
+            this.setU32(VA500_ModBusDefs.MOD_ADR_ZEROPNTSET, dat);
         }
         /// <summary>
         /// setSetZeroPnt
@@ -1959,7 +1959,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public void setSetZeroPnt(float ZeroPnt)
         {
-            this.setFloat(0x804, ZeroPnt);
+            this.setFloat(VA500_ModBusDefs.MOD_ADR_ZerPnt, ZeroPnt);
         }
         #endregion
         #region Mediumdruckversorgung GPC500
@@ -1969,7 +1969,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public string GetMediumPresSerial()
         {
-            return (getU32(0x1388).ToString("D8"));
+            return (getU32(VA500_ModBusDefs.MOD_ADR_MEDIUM_PRES_SERIAL).ToString("D8"));
         }
         /// <summary>
         /// GetMediumPresMin
@@ -1977,7 +1977,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public float GetMediumPresMin()
         {
-            return (getFloat(0x138A));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_MEDIUM_PRES_MIN));
         }
         /// <summary>
         /// GetMediumPresMax
@@ -1985,7 +1985,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public float GetMediumPresMax()
         {
-            return (getFloat(0x138C));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_MEDIUM_PRES_MAX));
         }
         /// <summary>
         /// Mediumdruckaufnehemr liefert entweder Absolutdruck oder Relativdruck, letzteres dann, wenn eine Belüftungsbohrung
@@ -1998,7 +1998,7 @@ namespace VA500_ModbusLib
         public PressureSensorType GetPressureSensorTyp()
         {
             // 0 means relative. Any other value is reported as absolute.
-            if (getU32(0x138E) == 0)
+            if (getU32(VA500_ModBusDefs.MOD_ADR_MEDIUM_PRES_TYP) == 0)
                 return (PressureSensorType.Relative);
             else
                 return (PressureSensorType.Absolute);
@@ -2008,7 +2008,7 @@ namespace VA500_ModbusLib
         {
             try
             {
-                return (getFloat(0xEEA0));
+                return (getFloat(VA500_ModBusDefs.MOD_ADR_VENTURI_DIAMETER));
             }
             catch
             {
@@ -2017,7 +2017,7 @@ namespace VA500_ModbusLib
         }
         public void SetVenturiDiameter(float VenturiDiameter)
         {
-            this.setFloat(0xEEA0, VenturiDiameter);
+            this.setFloat(VA500_ModBusDefs.MOD_ADR_VENTURI_DIAMETER, VenturiDiameter);
         }
         
         #endregion
@@ -2054,7 +2054,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public void StartLeftRightCalibration()
         {
-            this.writeSecureRegister(0xEC80, 0);
+            this.writeSecureRegister(VA500_ModBusDefs.MOD_ADR_StartCalLR, 0);
         }
         #region Test Functions
         public void Valve_1(bool on_off)
@@ -2062,7 +2062,7 @@ namespace VA500_ModbusLib
             try
             {
                 // Failures are swallowed, so the valve state is not confirmed to the caller.
-                this.setU32(0xEEA2, (uint)(on_off == true ? 1 : 0));
+                this.setU32(VA500_ModBusDefs.MOD_ADR_VALVE_1_ON_OFF, (uint)(on_off == true ? 1 : 0));
             }
             catch
             {
@@ -2074,7 +2074,7 @@ namespace VA500_ModbusLib
         {
             try
             {
-                this.setU32(0xEEA4, (uint)(on_off == true ? 1 : 0));
+                this.setU32(VA500_ModBusDefs.MOD_ADR_VALVE_2_ON_OFF, (uint)(on_off == true ? 1 : 0));
             }
             catch
             {
@@ -2086,7 +2086,7 @@ namespace VA500_ModbusLib
         {
             try
             {
-                this.setU32(0xEEA6, (uint)(on_off == true ? 1 : 0));
+                this.setU32(VA500_ModBusDefs.MOD_ADR_VALVE_3_ON_OFF, (uint)(on_off == true ? 1 : 0));
             }
             catch
             {
@@ -2104,7 +2104,7 @@ namespace VA500_ModbusLib
             {
                 // A failed read is passed on to the caller. The read length is taken from the array
                 // passed in.
-                Data = this.ReadHoldingRegisters(0xEEAE, (ushort)Data.Length);
+                Data = this.ReadHoldingRegisters(VA500_ModBusDefs.MOD_ADR_SPECIFIC_DATA, (ushort)Data.Length);
             }
             catch
             {
@@ -2120,7 +2120,7 @@ namespace VA500_ModbusLib
         {
             try
             {
-                this.WriteMultipleRegisters(0xEEAE, Data);
+                this.WriteMultipleRegisters(VA500_ModBusDefs.MOD_ADR_SPECIFIC_DATA, Data);
             }
             catch
             {
@@ -2152,7 +2152,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public void ClearLifeTimeData()
         {
-            setU32(0xEEB0, 0);
+            setU32(VA500_ModBusDefs.MOD_ADR_ClearLIFETIME_DATA, 0);
         }
 
         /// <summary>
@@ -2162,7 +2162,7 @@ namespace VA500_ModbusLib
         /// <param name="Serial"></param>
         public void setExternalSensorSerialNumber(uint Serial)
         {
-            this.writeSecureRegister(0xEAB8, Serial);
+            this.writeSecureRegister(VA500_ModBusDefs.MOD_ADR_EXTSENSSERIAL, Serial);
         }
 
         /// <summary>
@@ -2172,7 +2172,7 @@ namespace VA500_ModbusLib
         /// <param name="version"></param>
         public void setExternalSensorHwVersion(string version)
         {
-            this.writeSecureRegister(0xEABC, this.VersionStringToUlong(version));
+            this.writeSecureRegister(VA500_ModBusDefs.MOD_ADR_EXTSENSHWV, this.VersionStringToUlong(version));
         }
             #endregion
 
@@ -2184,7 +2184,7 @@ namespace VA500_ModbusLib
             /// </summary>
             public void SaveDefSettings()
         {
-            this.writeSecureRegister(0xFBD4, 0);
+            this.writeSecureRegister(VA500_ModBusDefs.MOD_ADR_SAVEDEFSET, 0);
         }
 
 
@@ -2197,7 +2197,7 @@ namespace VA500_ModbusLib
             uint code = UNLOCKED;
             try
             {
-                this.writeSecureRegister(0xEC64, code);
+                this.writeSecureRegister(VA500_ModBusDefs.MOD_ADR_DIALOCK, code);
             }
             catch (InvalidOperationException)
             {
@@ -2213,7 +2213,7 @@ namespace VA500_ModbusLib
             uint code = LOCKED;
             try
             {
-                this.writeSecureRegister(0xEC64, code);
+                this.writeSecureRegister(VA500_ModBusDefs.MOD_ADR_DIALOCK, code);
             }
             catch (InvalidOperationException)
             {
@@ -2231,7 +2231,7 @@ namespace VA500_ModbusLib
             uint code = UNLOCKED;
             try
             {
-                this.writeSecureRegister(0xEC68, code);
+                this.writeSecureRegister(VA500_ModBusDefs.MOD_ADR_CNTLOCK, code);
             }
             catch (InvalidOperationException)
             {
@@ -2248,7 +2248,7 @@ namespace VA500_ModbusLib
             uint code = LOCKED;
             try
             {
-                this.writeSecureRegister(0xEC68, code);
+                this.writeSecureRegister(VA500_ModBusDefs.MOD_ADR_CNTLOCK, code);
             }
             catch (InvalidOperationException)
             {
@@ -2265,7 +2265,7 @@ namespace VA500_ModbusLib
             uint code = UNLOCKED;
             try
             {
-                this.writeSecureRegister(0xEC6C, code);
+                this.writeSecureRegister(VA500_ModBusDefs.MOD_ADR_REFLOCK, code);
             }
             catch (InvalidOperationException)
             {
@@ -2282,7 +2282,7 @@ namespace VA500_ModbusLib
             uint code = LOCKED;
             try
             {
-                this.writeSecureRegister(0xEC6C, code);
+                this.writeSecureRegister(VA500_ModBusDefs.MOD_ADR_REFLOCK, code);
             }
             catch (InvalidOperationException)
             {
@@ -2298,7 +2298,7 @@ namespace VA500_ModbusLib
             cLockState LockState = new cLockState();
             uint val;
 
-            val = this.getU32(0x1A);
+            val = this.getU32(VA500_ModBusDefs.MOD_ADR_GET_LockState);
             // Bits 0 to 4 map to diameter, consumption, gas, reference temperature and reference
             // pressure. Higher bits are ignored.
             if((val & 0x01) == 0x01)
@@ -2327,85 +2327,85 @@ namespace VA500_ModbusLib
 
         public void setAmbCalVal(float CalVal)
         {
-                this.setSecureFloat(0xEC54, CalVal);
+                this.setSecureFloat(VA500_ModBusDefs.MOD_ADR_CALAMBIENT, CalVal);
         }
 
         public float getAmbCalVal()
         {
-            return (getFloat(0xEC54));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_CALAMBIENT));
         }
 
         public void startHeatCalibration()
         {
             // startHeatCalibration and StartHeaterCalibration write the same value 0x5A5A to the
             // same register.
-            this.writeSecureRegister(0xEC58, 0x5A5A);
+            this.writeSecureRegister(VA500_ModBusDefs.MOD_ADR_CALHEATER, 0x5A5A);
         }
 
         public void StartHeaterCalibration()
         {
             ulong val = 0x5A5A;
-            this.writeSecureRegister(0xEC58, val);
+            this.writeSecureRegister(VA500_ModBusDefs.MOD_ADR_CALHEATER, val);
         }
         public void SetHeaterCalibration(float x)
         {
             // This is the same register as the start command above, here written as a float value.
-            this.setSecureFloat(0xEC58, x);
+            this.setSecureFloat(VA500_ModBusDefs.MOD_ADR_CALHEATER, x);
         }
         public float getHeatCalVal()
         {
-            return (getFloat(0xEC58));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_CALHEATER));
         }
     
 
         public SGasParameters getGasParameters()
         {
             SGasParameters Type = new SGasParameters();
-            Type.RS = this.getFloat(0xEE64);
-            Type.Rho = this.getFloat(0xEE66);
-            Type.Nusselt = this.getFloat(0xEE68);
-            Type.Faktor = this.getFloat(0xEE6A);
-            Type.Offset = this.getFloat(0xEE6C);
-            Type.HeatRating = this.getFloat(0xEE6E);
-            Type.FCA = this.getFloat(0xEE70);
-            Type.MediumType = (Byte)this.getU32(0xEE72);
+            Type.RS = this.getFloat(VA500_ModBusDefs.MOD_ADR_GAS_RS);
+            Type.Rho = this.getFloat(VA500_ModBusDefs.MOD_ADR_GAS_ROH);
+            Type.Nusselt = this.getFloat(VA500_ModBusDefs.MOD_ADR_GAS_NUSSELT);
+            Type.Faktor = this.getFloat(VA500_ModBusDefs.MOD_ADR_GAS_FAKTOR);
+            Type.Offset = this.getFloat(VA500_ModBusDefs.MOD_ADR_GAS_OFFSET);
+            Type.HeatRating = this.getFloat(VA500_ModBusDefs.MOD_ADR_GAS_HeatRate);
+            Type.FCA = this.getFloat(VA500_ModBusDefs.MOD_ADR_GAS_FCA);
+            Type.MediumType = (Byte)this.getU32(VA500_ModBusDefs.MOD_ADR_MediumType);
             return (Type);
         }
         public void setGasParameters(SGasParameters Type)
         {
-            this.setFloat(0xEE64, Type.RS);
-            this.setFloat(0xEE66, Type.Rho);
-            this.setFloat(0xEE68, Type.Nusselt);
-            this.setFloat(0xEE6A, Type.Faktor);
-            this.setFloat(0xEE6C, Type.Offset);
-            this.setFloat(0xEE6E, Type.HeatRating);
-            this.setFloat(0xEE70, Type.FCA);
-            this.setU32(0xEE72, Type.MediumType);
+            this.setFloat(VA500_ModBusDefs.MOD_ADR_GAS_RS, Type.RS);
+            this.setFloat(VA500_ModBusDefs.MOD_ADR_GAS_ROH, Type.Rho);
+            this.setFloat(VA500_ModBusDefs.MOD_ADR_GAS_NUSSELT, Type.Nusselt);
+            this.setFloat(VA500_ModBusDefs.MOD_ADR_GAS_FAKTOR, Type.Faktor);
+            this.setFloat(VA500_ModBusDefs.MOD_ADR_GAS_OFFSET, Type.Offset);
+            this.setFloat(VA500_ModBusDefs.MOD_ADR_GAS_HeatRate, Type.HeatRating);
+            this.setFloat(VA500_ModBusDefs.MOD_ADR_GAS_FCA, Type.FCA);
+            this.setU32(VA500_ModBusDefs.MOD_ADR_MediumType, Type.MediumType);
         }
 
         public void setGasFaktor(float dat)
         {
-            this.setFloat(0xEE6A, dat);
+            this.setFloat(VA500_ModBusDefs.MOD_ADR_GAS_FAKTOR, dat);
         }
         public void setGasOffset(float dat)
         {
-            this.setFloat(0xEE6C, dat);
+            this.setFloat(VA500_ModBusDefs.MOD_ADR_GAS_OFFSET, dat);
         }
 
         public float getGasFCA()
         {
-            return (getFloat(0xEE70));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_GAS_FCA));
         }
         public void setGasFCA(float FCA)
         {
-            this.setFloat(0xEE70, FCA);
+            this.setFloat(VA500_ModBusDefs.MOD_ADR_GAS_FCA, FCA);
         }
 
         public float getK_Factor()
         {
             try
             {
-                return (getFloat(0xEC7C));
+                return (getFloat(VA500_ModBusDefs.MOD_ADR_K_Factor));
             }
             catch
             {
@@ -2415,7 +2415,7 @@ namespace VA500_ModbusLib
 
         public void setK_Factor(float K_Factor)
         {
-            this.setSecureFloat(0xEC7C, K_Factor);
+            this.setSecureFloat(VA500_ModBusDefs.MOD_ADR_K_Factor, K_Factor);
         }
 
         /// <summary>
@@ -2441,12 +2441,12 @@ namespace VA500_ModbusLib
         {
             ushort[] re = new ushort[1];
             re[0] = (ushort)value;
-            this.WriteMultipleRegisters(2008, re);
+            this.WriteMultipleRegisters(VA500_ModBusDefs.MOD_ADR_LANGUAGE, re);
         }
         public byte getLanguage()
         {
             ushort[] re = new ushort[1];
-            re = this.ReadHoldingRegisters(2008, 1);
+            re = this.ReadHoldingRegisters(VA500_ModBusDefs.MOD_ADR_LANGUAGE, 1);
             return ((byte)re[0]);
         }
 
@@ -2458,7 +2458,7 @@ namespace VA500_ModbusLib
             ushort[] re = new ushort[2];
             SCtrSettings dat = new SCtrSettings();
 
-            re = this.ReadHoldingRegisters(0xEC60, 2);
+            re = this.ReadHoldingRegisters(VA500_ModBusDefs.MOD_ADR_CTRSETTINGS, 2);
 
             // The two registers hold the bytes of the 32-bit value packed by setCtrSettings, with
             // the high word first: register 0 carries D in its low byte and dTH in its high byte,
@@ -2479,7 +2479,7 @@ namespace VA500_ModbusLib
             res |= (uint)((PID.dTH) << 24);
             try
             {
-                this.writeSecureRegister(0xEC60, res);
+                this.writeSecureRegister(VA500_ModBusDefs.MOD_ADR_CTRSETTINGS, res);
             }
             catch
             {
@@ -2499,7 +2499,7 @@ namespace VA500_ModbusLib
         {
             // getLocation reads back only 8 registers from this address.
             ushort[] b = StringToMBData(Name);
-            WriteMultipleRegisters(0x7E4, b);
+            WriteMultipleRegisters(VA500_ModBusDefs.MOD_ADR_LOCATION, b);
         }
 
         /// <summary>
@@ -2511,7 +2511,7 @@ namespace VA500_ModbusLib
             string result = "";
             ushort[] data;
             // This reads 8 registers. A "\0" result is normalised to an empty string.
-            data = ReadHoldingRegisters(0x7E4, 8);
+            data = ReadHoldingRegisters(VA500_ModBusDefs.MOD_ADR_LOCATION, 8);
             result = MBDataToString(data);
             if(result == "\0")
             {
@@ -2527,7 +2527,7 @@ namespace VA500_ModbusLib
             /// </summary>
             public void setTempOffset(float Temp)
         {
-            this.setFloat(0x848, Temp);
+            this.setFloat(VA500_ModBusDefs.MOD_ADR_TEMPOFFSET, Temp);
         }
         /// <summary>
         /// setUserPressureOffset
@@ -2537,7 +2537,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public void setUserPressureOffset(float Pressure)
         {
-            this.setFloat(0x84C, Pressure);
+            this.setFloat(VA500_ModBusDefs.MOD_ADR_PRESSUREOFFSET_USER, Pressure);
         }
         /// <summary>
         /// getFactoryPressureOffset
@@ -2545,7 +2545,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public float getFactoryPressureOffset()
         {
-            return (getFloat(0xEE94));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_PRESSUREOFFSET));
         }
         /// <summary>
         ///setFactoryPressureOffset 
@@ -2554,7 +2554,7 @@ namespace VA500_ModbusLib
         /// <param name="Pressure"></param>
         public void setFactoryPressureOffset(float Pressure)
         {
-            this.setFloat(0xEE94, Pressure);
+            this.setFloat(VA500_ModBusDefs.MOD_ADR_PRESSUREOFFSET, Pressure);
         }
 
 
@@ -2567,7 +2567,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public void setRunTime(ulong RT)
         {
-            this.writeSecureRegister(0xEA7C,RT);
+            this.writeSecureRegister(VA500_ModBusDefs.MOD_ADR_RUNTIME,RT);
         }
         /// <summary>
         /// setFlowUnit
@@ -2575,7 +2575,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public void setFlowUnit(uint Unit)
         {
-            this.setU32(0x7F2, Unit);
+            this.setU32(VA500_ModBusDefs.MOD_ADR_UnitFlow, Unit);
         }
         /// <summary>
         /// setVelocityUnit
@@ -2583,7 +2583,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public void setVelocityUnit(uint Unit)
         {
-            this.setU32(0x7F4, Unit);
+            this.setU32(VA500_ModBusDefs.MOD_ADR_UnitVelocity, Unit);
         }
         /// <summary>
         /// setDiameterUnit
@@ -2591,7 +2591,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public void setDiameterUnit(uint Unit)
         {
-            this.setU32(0x7F0, Unit);
+            this.setU32(VA500_ModBusDefs.MOD_ADR_UnitLength, Unit);
         }
 
         /// <summary>
@@ -2603,7 +2603,7 @@ namespace VA500_ModbusLib
             // After the diameter changes, the device reports NaN flow while it recalculates. This
             // waits 1.5 s, then polls every 0.5 s for up to 32 more tries, about 16 s. It returns
             // without an error if flow is still NaN after that.
-            this.setFloat(0x7FC, Diameter);
+            this.setFloat(VA500_ModBusDefs.MOD_ADR_Diameter, Diameter);
             System.Threading.Thread.Sleep(1500);
             int tryout = 0;
             while (float.IsNaN(this.getFlow()))
@@ -2629,7 +2629,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public void setDiameterInternal(float Diameter)
         {
-            this.setSecureFloat(0xFBD8, Diameter);
+            this.setSecureFloat(VA500_ModBusDefs.MOD_ADR_DIAMETER_INTERNAL, Diameter);
         }
         /// <summary>
         /// getDiameter
@@ -2637,7 +2637,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public float getDiameter()
         {
-            return (getFloat(0x7FC));
+            return (getFloat(VA500_ModBusDefs.MOD_ADR_Diameter));
         }
 
         /// <summary>
@@ -2646,16 +2646,16 @@ namespace VA500_ModbusLib
         /// </summary>
         public void setConsumptionUnit(uint Unit)
         {
-            this.setU32(0x7F6, Unit);
+            this.setU32(VA500_ModBusDefs.MOD_ADR_UnitConsump, Unit);
         }
         public void setConsumption(uint Consumpion)
         {
-            this.setU32(0x842, Consumpion);
+            this.setU32(VA500_ModBusDefs.MOD_ADR_CONSUMPTIONSet, Consumpion);
         }
 
         public void setConsumptionL(uint Consumpion)
         {
-            this.setU32(0x84E, Consumpion);
+            this.setU32(VA500_ModBusDefs.MOD_ADR_CONSUMPTIONSetL, Consumpion);
         }
         /// <summary>
         /// setTemperatureUnit
@@ -2663,7 +2663,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public void setTemperatureUnit(uint Unit)
         {
-            this.setU32(0x7F8, Unit);
+            this.setU32(VA500_ModBusDefs.MOD_ADR_UnitTemp, Unit);
         }
         /// <summary>
         /// setRefTemp
@@ -2671,7 +2671,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public void setRefTemp(float RefTemp)
         {
-            this.setFloat(0x7FE,RefTemp);
+            this.setFloat(VA500_ModBusDefs.MOD_ADR_RefTemp,RefTemp);
         }
         /// <summary>
         /// setPressureUnit
@@ -2679,7 +2679,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public void setPressureUnit(uint Unit)
         {
-            this.setU32(0x7FA, Unit);
+            this.setU32(VA500_ModBusDefs.MOD_ADR_UnitPres, Unit);
         }
         /// <summary>
         /// setRefPressure
@@ -2687,7 +2687,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public void setRefPressure(float RefPressure)
         {
-            this.setFloat(0x800, RefPressure);
+            this.setFloat(VA500_ModBusDefs.MOD_ADR_RefPres, RefPressure);
         }
 
         /// <summary>
@@ -2697,7 +2697,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public void setSysPressure(float SysPressure)
         {
-            this.setFloat(0x802, SysPressure);
+            this.setFloat(VA500_ModBusDefs.MOD_ADR_SYSPRES, SysPressure);
         }
         /// <summary>
         /// setSetFltTime
@@ -2705,7 +2705,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public void setSetFltTime(float FltTime)
         {
-            this.setFloat( 0x808, FltTime);
+            this.setFloat( VA500_ModBusDefs.MOD_ADR_LP_RC, FltTime);
         }
         /// <summary>
         /// setSetFltType
@@ -2713,7 +2713,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public void setSetFltType(uint FltType)
         {
-            this.setU32(0x812, FltType);
+            this.setU32(VA500_ModBusDefs.MOD_ADR_FilterType, FltType);
         }
         /// <summary>
         /// setPressTypeRelAbs
@@ -2722,7 +2722,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public void setPressTypeRelAbs(bool PerssTypeRelAbs)
         {
-            this.setU32(0x814, (uint)(PerssTypeRelAbs == true ? 1 : 0));
+            this.setU32(VA500_ModBusDefs.MOD_ADR_PressTypeRelAbs, (uint)(PerssTypeRelAbs == true ? 1 : 0));
         }
         /// <summary>
         /// setCondensateHeaterOnOff,
@@ -2731,7 +2731,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public void setCondensateHeaterOnOff(bool OnOff)
         {
-            this.setU32(0x816, (uint)(OnOff == true ? 1 : 0));
+            this.setU32(VA500_ModBusDefs.MOD_ADR_CondensateHeater, (uint)(OnOff == true ? 1 : 0));
         }
         /// <summary>
         /// setSetAVTime
@@ -2740,7 +2740,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public void setSetAVTime(uint AVTime)
         {
-            this.setU32(0x80A, AVTime);
+            this.setU32(VA500_ModBusDefs.MOD_ADR_AVTime, AVTime);
         }
         /// <summary>
         /// setHeatRating
@@ -2761,7 +2761,7 @@ namespace VA500_ModbusLib
             // Writing 0 to this register triggers the clear. ClearAV does the same at 0x846.
             ushort[] re = new ushort[1];
             re[0] = 0;
-            this.WriteMultipleRegisters(0x844, re);
+            this.WriteMultipleRegisters(VA500_ModBusDefs.MOD_ADR_RESET_MIN_MAX, re);
         }
         /// <summary>
         /// ClearAV
@@ -2771,7 +2771,7 @@ namespace VA500_ModbusLib
         {
             ushort[] re = new ushort[1];
             re[0] = 0;
-            this.WriteMultipleRegisters(0x846, re);
+            this.WriteMultipleRegisters(VA500_ModBusDefs.MOD_ADR_RESET_AV, re);
         }
 
         /// <summary>
@@ -2784,7 +2784,7 @@ namespace VA500_ModbusLib
             try
             {
                 // A serial that is not a number, or a failed write, is passed on to the caller.
-                this.setU32(0x840, Convert.ToUInt32(serial));
+                this.setU32(VA500_ModBusDefs.MOD_ADR_FACTORYDEFAULT, Convert.ToUInt32(serial));
             }
             catch
             {
@@ -2831,7 +2831,7 @@ namespace VA500_ModbusLib
             ushort[] re = new ushort[128]; //definitiv zu groß (?!)
             int p = 0;
 
-            re = this.ReadHoldingRegisters(0x7EC, 36);
+            re = this.ReadHoldingRegisters(VA500_ModBusDefs.MOD_ADR_GASINDEX, 36);
             dat.GasIndex = this.RdU32(re, ref p);
             dat.GasSubType = this.RdU32(re, ref p);
             dat.UnitLength = this.RdU32(re, ref p);
@@ -2850,12 +2850,12 @@ namespace VA500_ModbusLib
             dat.AVTime = this.RdU32(re, ref p);
             dat.HeatRating = this.RdFloat(re, ref p);
             dat.NextCalDate = this.ToCSharpTime((ulong)this.RdU32(re, ref p));
-            dat.OptionBoard = this.getU32(0x1C);
-            dat.TempOffset = this.getFloat(0x848);
-            dat.PressureOffsetUser = this.getFloat(0x84C);
-            dat.FilterType = this.getU32(0x812);
-            dat.PressureTypeRelAbs = this.getU32(0x814) != 0;
-            dat.CondensateHeaterOnOff = this.getU32(0x816) != 0;
+            dat.OptionBoard = this.getU32(VA500_ModBusDefs.MOD_ADR_OPTIONBOARD);
+            dat.TempOffset = this.getFloat(VA500_ModBusDefs.MOD_ADR_TEMPOFFSET);
+            dat.PressureOffsetUser = this.getFloat(VA500_ModBusDefs.MOD_ADR_PRESSUREOFFSET_USER);
+            dat.FilterType = this.getU32(VA500_ModBusDefs.MOD_ADR_FilterType);
+            dat.PressureTypeRelAbs = this.getU32(VA500_ModBusDefs.MOD_ADR_PressTypeRelAbs) != 0;
+            dat.CondensateHeaterOnOff = this.getU32(VA500_ModBusDefs.MOD_ADR_CondensateHeater) != 0;
             return (dat);
         }
         #endregion
@@ -2883,7 +2883,7 @@ namespace VA500_ModbusLib
             int p = 0;
 
             // This reads 12 values of 2 registers: five per channel, then IError and nCh.
-            re = this.ReadHoldingRegisters(0x898, 24);
+            re = this.ReadHoldingRegisters(VA500_ModBusDefs.MOD_ADR_AnalogValInd0, 24);
             dat.CH1.value = RdU32(re, ref p);
             dat.CH1.Unit = RdU32(re, ref p);
             dat.CH1.ManRange = RdU32(re, ref p);
@@ -2922,7 +2922,7 @@ namespace VA500_ModbusLib
             WrFloat(ref re, ref p, Data.CH2.Scale_20mA);
             WrU32(ref re, ref p, Data.IError);
 
-            this.WriteMultipleRegisters(0x898, re);
+            this.WriteMultipleRegisters(VA500_ModBusDefs.MOD_ADR_AnalogValInd0, re);
         }
 
         /// <summary>
@@ -2932,7 +2932,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public void Set4_20mA_I(float Value)
         {
-            this.setFloat(0xEE7A, Value);
+            this.setFloat(VA500_ModBusDefs.MOD_ADR_SET4_20_I, Value);
         }
 
         /// <summary>
@@ -2943,14 +2943,14 @@ namespace VA500_ModbusLib
         {
             // The uint is written through setFloat, so it is converted to float first. Values
             // above 2^24 lose precision.
-            this.setFloat(0xEE7C, Value);
+            this.setFloat(VA500_ModBusDefs.MOD_ADR_SET4_20_PWM, Value);
         }
 
         public void set4_20mA_CalSetPointLower(float value)
         {
             try
             {
-                this.setFloat(0xEEAA, value);
+                this.setFloat(VA500_ModBusDefs.MOD_ADR_4_20SetPointLower, value);
             }
             catch
             {
@@ -2962,7 +2962,7 @@ namespace VA500_ModbusLib
         {
             try
             {
-                this.setFloat(0xEEAC, value);
+                this.setFloat(VA500_ModBusDefs.MOD_ADR_4_20SetPointUpper, value);
 
             }
             catch
@@ -2978,7 +2978,7 @@ namespace VA500_ModbusLib
         {
             try
             {
-                return (this.getFloat(0xEEAA));
+                return (this.getFloat(VA500_ModBusDefs.MOD_ADR_4_20SetPointLower));
             }
             catch
             {
@@ -2990,7 +2990,7 @@ namespace VA500_ModbusLib
         {
             try
             {
-                return (this.getFloat(0xEEAC));
+                return (this.getFloat(VA500_ModBusDefs.MOD_ADR_4_20SetPointUpper));
             }
             catch
             {
@@ -3012,7 +3012,7 @@ namespace VA500_ModbusLib
             p = 1;
             WrFloat(ref re, ref p, lower);
             WrFloat(ref re, ref p, upper);
-            this.WriteMultipleRegisters(0xEE7E, re);
+            this.WriteMultipleRegisters(VA500_ModBusDefs.MOD_ADR_SET4_20CalVal, re);
 
         }
 
@@ -3023,7 +3023,7 @@ namespace VA500_ModbusLib
 
             // Channel values above 1 read the second pair of floats, 4 registers further on.
             // Channels 0 and 1 both read the first pair.
-            ushort addr = 0xEE7E;
+            ushort addr = VA500_ModBusDefs.MOD_ADR_SET4_20CalVal;
             // Any Ch of 2 or above selects the second output.
             if (Ch > 1)
             {
@@ -3046,7 +3046,7 @@ namespace VA500_ModbusLib
                            public void ToggleRelais()
         {
             // The written value is ignored. Each write toggles the relays.
-            this.setU32(0xEE86, 0);
+            this.setU32(VA500_ModBusDefs.MOD_ADR_TOGGLERELAIS, 0);
         }
         /// <summary>
         /// getRelaisSettings
@@ -3069,7 +3069,7 @@ namespace VA500_ModbusLib
 
             // This reads 8 values of 2 registers. setRelaisSettings writes them back in the same
             // order.
-            re = this.ReadHoldingRegisters(0x820, 16);
+            re = this.ReadHoldingRegisters(VA500_ModBusDefs.MOD_ADR_RelaisSetting, 16);
             dat.RelayMode = this.RdU32(re, ref p);
             dat.UnitPuls = this.RdU32(re, ref p);
             dat.PulsValue = this.RdFloat(re, ref p);
@@ -3097,7 +3097,7 @@ namespace VA500_ModbusLib
             WrFloat(ref re, ref p, Data.AlmValue);
             WrFloat(ref re, ref p, Data.Hyst);
             WrU32(ref re, ref p, Data.Lim);
-            this.WriteMultipleRegisters(0x820, re);
+            this.WriteMultipleRegisters(VA500_ModBusDefs.MOD_ADR_RelaisSetting, re);
         }
 
         /// <summary>
@@ -3112,7 +3112,7 @@ namespace VA500_ModbusLib
             KeyPadValues dat = new KeyPadValues();
             ushort[] re = new ushort[3 * 2 + 2];
 
-            re = this.ReadHoldingRegisters(0xF246, 8);
+            re = this.ReadHoldingRegisters(VA500_ModBusDefs.MOD_ADR_KEYPAD, 8);
             dat.LedRawLeft = (ushort)RdU32(re, ref p);
             dat.LedRawRight = (ushort)RdU32(re, ref p);
             dat.LedDifLeft = (ushort)RdU32(re, ref p);
@@ -3127,7 +3127,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public void setKeyPadCalValues(uint Keys)
         {
-            this.setU32(0xEE88, Keys);
+            this.setU32(VA500_ModBusDefs.MOD_ADR_KEYPADSET, Keys);
         }
         /// <summary>
         /// getKeyPadCalValues
@@ -3135,7 +3135,7 @@ namespace VA500_ModbusLib
         /// </summary>
         public uint getKeyPadCalValues()
         {
-            return (this.getU32(0xEE88));
+            return (this.getU32(VA500_ModBusDefs.MOD_ADR_KEYPADSET));
         }
         #endregion
 
@@ -3143,7 +3143,7 @@ namespace VA500_ModbusLib
         public string getDebug()
         {
             // This reads 120 registers in one request and returns them as text.
-            ushort[] data = this.ReadHoldingRegisters(0xFA04, 120);
+            ushort[] data = this.ReadHoldingRegisters(VA500_ModBusDefs.MOD_ADR_DEBUG, 120);
             return (MBDataToString(data));
         }
         #endregion
