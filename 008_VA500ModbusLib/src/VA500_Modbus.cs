@@ -480,29 +480,29 @@ namespace VA500_ModbusLib
             // Only the first match in this order is reported. Reordering these checks changes
             // which message a caller sees when several bits are set at once.
             int en = (int)getU32(VA500_ModBusDefs.MOD_ADR_ERRORCODE);
-            if (en == 0)
+            if (en == VA500_ModBusDefs.ERR_NONE)
             {
                 return ("OK");
             }
-            if ((en & 0x0002) == 0x0002) return ("Low Voltage");
-            if ((en & 0x0004) == 0x0004) return ("Temp Sens Error");
-            if ((en & 0x0008) == 0x0008) return ("Heat Sens Error");
-            if ((en & 0x0010) == 0x0010) return ("Internal Error");
-            if ((en & 0x0020) == 0x0020) return ("Heater not Calibrated");
-            if ((en & 0x0040) == 0x0040) return ("Temp Sensor not Calibrated");
-            if ((en & 0x0080) == 0x0080) return ("Temp out of Range");
-            if ((en & 0x0100) == 0x0100) return ("Direction!");
-            if ((en & 0x0200) == 0x0200) return ("Low Voltage 4-20mA");
+            if ((en & VA500_ModBusDefs.ERR_LOW_VOLTAGE) == VA500_ModBusDefs.ERR_LOW_VOLTAGE) return ("Low Voltage");
+            if ((en & VA500_ModBusDefs.ERR_TEMP_SENS) == VA500_ModBusDefs.ERR_TEMP_SENS) return ("Temp Sens Error");
+            if ((en & VA500_ModBusDefs.ERR_HEAT_SENS) == VA500_ModBusDefs.ERR_HEAT_SENS) return ("Heat Sens Error");
+            if ((en & VA500_ModBusDefs.ERR_INTERNAL) == VA500_ModBusDefs.ERR_INTERNAL) return ("Internal Error");
+            if ((en & VA500_ModBusDefs.ERR_HEATER_NOT_CAL) == VA500_ModBusDefs.ERR_HEATER_NOT_CAL) return ("Heater not Calibrated");
+            if ((en & VA500_ModBusDefs.ERR_TEMP_NOT_CAL) == VA500_ModBusDefs.ERR_TEMP_NOT_CAL) return ("Temp Sensor not Calibrated");
+            if ((en & VA500_ModBusDefs.ERR_TEMP_OUT_OF_RANGE) == VA500_ModBusDefs.ERR_TEMP_OUT_OF_RANGE) return ("Temp out of Range");
+            if ((en & VA500_ModBusDefs.DIRECTION) == VA500_ModBusDefs.DIRECTION) return ("Direction!");
+            if ((en & VA500_ModBusDefs.ERR_LOW_VOLT_4_20mA) == VA500_ModBusDefs.ERR_LOW_VOLT_4_20mA) return ("Low Voltage 4-20mA");
             // This bit is deliberately tested after 0x0002–0x0200, so any of those faults hides
             // "Device not calibrated".
-            if ((en & 0x0001) == 0x0001) return ("Device not calibrated");
-            if ((en & 0x0400) == 0x0400) return ("Next CalDate elapsed");
-            if ((en & 0x0800) == 0x0800) return ("Direction not Calibrated");
-            if ((en & 0x1000) == 0x1000) return ("Sensor Conditioning");
-            if ((en & 0x2000) == 0X2000) return ("Zero Point not Calibrated");
-            if ((en & 0x4000) == 0X4000) return ("Pressure Sens Error");
-            if ((en & 0x8000) == 0X8000) return ("deltaPress Error");
-            if ((en & 0x10000) == 0X10000) return ("Sensor Busy");
+            if ((en & VA500_ModBusDefs.ERR_DEVICE_NOT_CALIBRATED) == VA500_ModBusDefs.ERR_DEVICE_NOT_CALIBRATED) return ("Device not calibrated");
+            if ((en & VA500_ModBusDefs.ERR_NEXT_CALDATE_ELAPSED) == VA500_ModBusDefs.ERR_NEXT_CALDATE_ELAPSED) return ("Next CalDate elapsed");
+            if ((en & VA500_ModBusDefs.ERR_DIR_CALIBRATION) == VA500_ModBusDefs.ERR_DIR_CALIBRATION) return ("Direction not Calibrated");
+            if ((en & VA500_ModBusDefs.ERR_CONDITIONING) == VA500_ModBusDefs.ERR_CONDITIONING) return ("Sensor Conditioning");
+            if ((en & VA500_ModBusDefs.CALZEROPNT) == VA500_ModBusDefs.CALZEROPNT) return ("Zero Point not Calibrated");
+            if ((en & VA500_ModBusDefs.ERR_PRESSURE) == VA500_ModBusDefs.ERR_PRESSURE) return ("Pressure Sens Error");
+            if ((en & VA500_ModBusDefs.ERR_DELTAPRESS) == VA500_ModBusDefs.ERR_DELTAPRESS) return ("deltaPress Error");
+            if ((en & VA500_ModBusDefs.ERR_BUSY) == VA500_ModBusDefs.ERR_BUSY) return ("Sensor Busy");
             if ((en & 0x20000) == 0x20000) return ("CondensateHeater Error");
             if ((en & 0x40000) == 0x40000) return ("Valve Error");
             if ((en & 0x80000) == 0x80000) return ("delta Pressure Range");
@@ -526,7 +526,7 @@ namespace VA500_ModbusLib
         public  bool getBusyState()
         {
             // This is the same bit that getErrorcode reports as "Sensor Busy".
-            return ((this.getErrorcodeU32() & 0x10000) != 0);
+            return ((this.getErrorcodeU32() & VA500_ModBusDefs.ERR_BUSY) != 0);
         }
         
 
