@@ -552,9 +552,9 @@ namespace VA500_ModbusLib
             string retstr;
 
             time = c / (3600 * 24);
-            retstr = (((int)time).ToString() + "d ");
+            retstr = (time.ToString() + "d ");
             time = (c / 3600) % 24;
-            retstr = retstr + ((int)time).ToString() + "h ";
+            retstr = retstr + time.ToString() + "h ";
             time = (c / 60) % 60;
             retstr = retstr + time.ToString() + "m ";
             time = c % 60;
@@ -677,7 +677,7 @@ namespace VA500_ModbusLib
         }
         public void setCalDate(DateTime date)
         {
-            writeSecureRegister(VA500_ModBusDefs.MOD_ADR_CAL_DATE_WR, (ulong)ToUnixtime(date));
+            writeSecureRegister(VA500_ModBusDefs.MOD_ADR_CAL_DATE_WR, ToUnixtime(date));
         }
         public DateTime getCalDate()
         {
@@ -912,11 +912,7 @@ namespace VA500_ModbusLib
         {
             try
             {
-                uint value;
-                String result;
-                value = getU32(VA500_ModBusDefs.MOD_ADR_RD_SERIAL_OEM);
-                result = value.ToString("D8");
-                return (result);
+                return (getU32(VA500_ModBusDefs.MOD_ADR_RD_SERIAL_OEM).ToString("D8"));
             }
             catch
             {
@@ -992,9 +988,7 @@ namespace VA500_ModbusLib
         //Control local ip
         public uint GetIpAddress()
         {
-            uint IpAddress;
-            IpAddress = getU32(VA500_ModBusDefs.MOD_ADR_ETH_IP);
-            return (IpAddress);
+            return (getU32(VA500_ModBusDefs.MOD_ADR_ETH_IP));
         }
         public void SetIpAddress(uint ipAddress)
         {
@@ -1004,9 +998,7 @@ namespace VA500_ModbusLib
         //Control network mask
         public uint GetMask()
         {
-            uint mask;
-            mask = getU32(VA500_ModBusDefs.MOD_ADR_ETH_Mask);
-            return (mask);
+            return (getU32(VA500_ModBusDefs.MOD_ADR_ETH_Mask));
         }
         public void SetMask(uint mask)
         {
@@ -1016,9 +1008,7 @@ namespace VA500_ModbusLib
         //Control Gateway
         public uint GetGateway()
         {
-            uint gateway;
-            gateway = this.getU32(VA500_ModBusDefs.MOD_ADR_ETH_Gateway);
-            return (gateway);
+            return (this.getU32(VA500_ModBusDefs.MOD_ADR_ETH_Gateway));
         }
         public void SetGateway(uint gateway)
         {
@@ -1028,9 +1018,7 @@ namespace VA500_ModbusLib
         //Control Dns
         public uint GetDns()
         {
-            uint Dns;
-            Dns = this.getU32(VA500_ModBusDefs.MOD_ADR_ETH_Dns);
-            return (Dns);
+            return (this.getU32(VA500_ModBusDefs.MOD_ADR_ETH_Dns));
         }
         public void SetDns(uint dns)
         {
@@ -1060,9 +1048,7 @@ namespace VA500_ModbusLib
         //Control Modbus Tcp port
         public uint GetMBTCPUI()
         {
-            uint UI;
-            UI = getU32(VA500_ModBusDefs.MOD_ADR_ETH_MBTCPUI);
-            return (UI);
+            return (getU32(VA500_ModBusDefs.MOD_ADR_ETH_MBTCPUI));
         }
         public void SetMBTCPUI(uint UI)
         {
@@ -1072,9 +1058,7 @@ namespace VA500_ModbusLib
         //Control Modbus Tcp port
         public uint GetMBTCPPort()
         {
-            uint port;
-            port = getU32(VA500_ModBusDefs.MOD_ADR_ETH_MBTCPPort);
-            return (port);
+            return (getU32(VA500_ModBusDefs.MOD_ADR_ETH_MBTCPPort));
         }
         public void SetMBTCPPort(uint port)
         {
@@ -1137,7 +1121,7 @@ namespace VA500_ModbusLib
             ushort[] reg = new ushort[12];
             int p = 0;
 
-            this.WrU32(ref reg, ref p, (uint)dat.PrimAdr);
+            this.WrU32(ref reg, ref p, dat.PrimAdr);
             this.WrU32(ref reg, ref p, HexStringToHex(dat.Id));
             this.WrU32(ref reg, ref p, dat.Medium);
             this.WrU32(ref reg, ref p, dat.Baudrate);
@@ -1153,15 +1137,13 @@ namespace VA500_ModbusLib
         /// </summary>
         private uint HexStringToHex(string str)
         {
-            uint num = uint.Parse(str, System.Globalization.NumberStyles.HexNumber);
-            return (num);
+            return (uint.Parse(str, System.Globalization.NumberStyles.HexNumber));
         }
 
         private string HexToHexString(uint h)
         {
             // For example, 0xAB gives "000000AB".
-            string hstr = h.ToString("X8");
-            return (hstr);
+            return (h.ToString("X8"));
 
         }
 
@@ -1290,8 +1272,7 @@ namespace VA500_ModbusLib
             record = this.ReadHoldingRegisters(VA500_ModBusDefs.MOD_ADR_MBUS_ID1, 2);
             // The first register is the high word. For example, 0x1234 and 0x5678 give "12345678".
             // "X8" pads with zeros to 8 digits.
-            string ir = ((UInt32)(record[1] + (record[0] << 16))).ToString("X8");
-            return (ir);
+            return (((UInt32)(record[1] + (record[0] << 16))).ToString("X8"));
         }
 
         /// <summary>
@@ -1301,7 +1282,7 @@ namespace VA500_ModbusLib
         public void SetMBusMedium(byte medium)
         {
             ushort[] reg = new ushort[2];
-            reg[1] = (ushort)medium;
+            reg[1] = medium;
             this.WriteMultipleRegisters(VA500_ModBusDefs.MOD_ADR_MBUS_MEDIUM, reg);
         }
         /// <summary>
@@ -1321,7 +1302,7 @@ namespace VA500_ModbusLib
         public void SetMBusBaudrate(byte br)
         {
             ushort[] reg = new ushort[2];
-            reg[1] = (ushort)br;
+            reg[1] = br;
             this.WriteMultipleRegisters(VA500_ModBusDefs.MOD_ADR_MBUS_BR, reg);
         }
         /// <summary>
@@ -1395,7 +1376,7 @@ namespace VA500_ModbusLib
         {
             ushort[] re = new ushort[2];
             re = this.ReadHoldingRegisters(VA500_ModBusDefs.MOD_ADR_MBUS_N_VALUES, 2);
-            return ((int)re[1]);
+            return (re[1]);
         }
         /// <summary>
         /// setMBusValues(UInt16 valueIndex, UInt16 unitIndex, int reg)
@@ -1454,7 +1435,7 @@ namespace VA500_ModbusLib
             ushort[] reg = new ushort[2];
             int p = 0;
 
-            this.WrU32(ref reg, ref p, (uint)dat.StatAddr);
+            this.WrU32(ref reg, ref p, dat.StatAddr);
             this.WriteMultipleRegisters(VA500_ModBusDefs.MOD_ADR_PROFI_DAT, reg);
 
         }
@@ -2849,7 +2830,7 @@ namespace VA500_ModbusLib
             dat.LP_RC = this.RdFloat(re, ref p);
             dat.AVTime = this.RdU32(re, ref p);
             dat.HeatRating = this.RdFloat(re, ref p);
-            dat.NextCalDate = this.ToCSharpTime((ulong)this.RdU32(re, ref p));
+            dat.NextCalDate = this.ToCSharpTime(this.RdU32(re, ref p));
             dat.OptionBoard = this.getU32(VA500_ModBusDefs.MOD_ADR_OPTIONBOARD);
             dat.TempOffset = this.getFloat(VA500_ModBusDefs.MOD_ADR_TEMPOFFSET);
             dat.PressureOffsetUser = this.getFloat(VA500_ModBusDefs.MOD_ADR_PRESSUREOFFSET_USER);
