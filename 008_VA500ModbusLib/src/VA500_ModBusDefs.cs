@@ -319,7 +319,7 @@ namespace VA500_ModbusLib
 
         /// <summary>
         /// The acknowledgement for this erase comes about a minute after the request. Any read that
-        /// waits for the acknowledgement needs a timeout far longer than MOD_ADR_READ_TO.
+        /// waits for the acknowledgement needs a timeout far longer than MB_RTU_READ_TO.
         /// </summary>
         public const ushort MOD_ADR_ERASEExtFLASH = 3498;           //Erase External FLASH - this procedure takes about 1 minute before the ACK is sent
         public const ushort MOD_ADR_WriteExtFLASH = 3500;           //Write External FLASH

@@ -357,7 +357,7 @@ namespace VA500_ModbusLib
             return (getFloat(VA500_ModBusDefs.MOD_ADR_SupplyVoltage));
         }
         /// <summary>
-        /// getPCVTemp
+        /// getPCBTemp
         /// Liefert die Temperatur der Auswerteelektronik
         /// </summary>
         public float getPCBTemp()
@@ -511,7 +511,7 @@ namespace VA500_ModbusLib
         }
 
         /// <summary>
-        /// getErrorcode
+        /// getErrorcodeU32
         /// Liefert den aktuellen Fehlercode
         /// </summary>
         public uint getErrorcodeU32()
@@ -531,7 +531,7 @@ namespace VA500_ModbusLib
         
 
         /// <summary>
-        /// getRTCount
+        /// getRTCountRaw
         /// Liefert die Betriebszeit des Gerätes in Sekunden
         /// </summary>
         public ulong getRTCountRaw()
@@ -1296,7 +1296,7 @@ namespace VA500_ModbusLib
             return ((Byte)re[1]);
         }
         /// <summary>
-        /// SetMBusBaudrate(int medium)
+        /// SetMBusBaudrate(byte br)
         /// Legt die Übertragungsgeschwindigkeit auf dem MBus fest
         /// </summary>
         public void SetMBusBaudrate(byte br)
@@ -1356,7 +1356,7 @@ namespace VA500_ModbusLib
             return (fmc);
         }
         /// <summary>
-        /// seNumOfMBusValues(int Num)
+        /// setNumOfMBusValues(int Num)
         /// Legt fest, wieviele unterschiedliche Werte über MBus abgefragt werden können (max 20)
         /// </summary>
         public void setNumOfMBusValues(int Num)
@@ -1369,7 +1369,7 @@ namespace VA500_ModbusLib
         }
 
         /// <summary>
-        /// getNUmOfMBusValues()
+        /// getNumOfMBusValues()
         /// Gibt die Anzahl der MBusValues zurück.
         /// </summary>
         public int getNumOfMBusValues()
@@ -2600,7 +2600,7 @@ namespace VA500_ModbusLib
         }
 
         /// <summary>
-        /// setDIameterInternal
+        /// setDiameterInternal
         /// Schreibt den Referenzdurchmesser, der in Abhängigkeit der "ClearDiameter" Konfiguration im Gerät für die Berechnung
         /// des Messsystems herangezogen wird. Welcher Wert in diesem Register gesschrieben wird, ist somit abhängig von der Einstellung
         /// "ClearDiameter" im VA3. 
