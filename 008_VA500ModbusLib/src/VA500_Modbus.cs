@@ -671,9 +671,9 @@ namespace VA500_ModbusLib
         {
             return (getU32(VA500_ModBusDefs.MOD_ADR_VARIANT).ToString("D8"));
         }
-        public void setVariant(string pnum)
+        public void setVariant(string variant)
         {
-            writeSecureRegister(VA500_ModBusDefs.MOD_ADR_VARIANT_WR, (ulong)Convert.ToInt32(pnum));
+            writeSecureRegister(VA500_ModBusDefs.MOD_ADR_VARIANT_WR, (ulong)Convert.ToInt32(variant));
         }
         public void setCalDate(DateTime date)
         {
@@ -2629,14 +2629,14 @@ namespace VA500_ModbusLib
         {
             this.setU32(VA500_ModBusDefs.MOD_ADR_UnitConsump, Unit);
         }
-        public void setConsumption(uint Consumpion)
+        public void setConsumption(uint Consumption)
         {
-            this.setU32(VA500_ModBusDefs.MOD_ADR_CONSUMPTIONSet, Consumpion);
+            this.setU32(VA500_ModBusDefs.MOD_ADR_CONSUMPTIONSet, Consumption);
         }
 
-        public void setConsumptionL(uint Consumpion)
+        public void setConsumptionL(uint Consumption)
         {
-            this.setU32(VA500_ModBusDefs.MOD_ADR_CONSUMPTIONSetL, Consumpion);
+            this.setU32(VA500_ModBusDefs.MOD_ADR_CONSUMPTIONSetL, Consumption);
         }
         /// <summary>
         /// setTemperatureUnit
@@ -2701,9 +2701,9 @@ namespace VA500_ModbusLib
         /// Legt fest, mittels welchen Drucksensors die Druckkompensation gemessen wird. Der andere Drucksensor kis
         /// dann als Mediendrucksensor verwendet. Es ist nicht gattungs-afhängig geregelt, sondern immer geräte abhängig.
         /// </summary>
-        public void setPressTypeRelAbs(bool PerssTypeRelAbs)
+        public void setPressTypeRelAbs(bool PressTypeRelAbs)
         {
-            this.setU32(VA500_ModBusDefs.MOD_ADR_PressTypeRelAbs, (uint)(PerssTypeRelAbs == true ? 1 : 0));
+            this.setU32(VA500_ModBusDefs.MOD_ADR_PressTypeRelAbs, (uint)(PressTypeRelAbs == true ? 1 : 0));
         }
         /// <summary>
         /// setCondensateHeaterOnOff,
