@@ -28,7 +28,7 @@ namespace VA500Config
         }
         #endregion
         #region Controls Events
-        private void miAboutBox_Click(object device, RoutedEventArgs e)
+        private void miAboutBox_Click(object sender, RoutedEventArgs e)
         {
             AboutView view = new AboutView();
             try
@@ -50,16 +50,16 @@ namespace VA500Config
         private void NumericOnly(object sender, TextCompositionEventArgs e)
         {
             // Handled is set to true when the text contains a non-digit, which drops that input.
-            e.Handled = IsTextNumeric(e.Text);
+            e.Handled = ContainsNonDigit(e.Text);
         }
-        private void HexadeciamlOnly(object sender, TextCompositionEventArgs e)
+        private void HexadecimalOnly(object sender, TextCompositionEventArgs e)
         {
             int number;
             // Only input that parses as a hexadecimal number gets through.
             e.Handled = !int.TryParse(e.Text, System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.CurrentCulture, out number);
         }
 
-        private static bool IsTextNumeric(string str)
+        private static bool ContainsNonDigit(string str)
         {
             Regex reg = new Regex("[^0-9]");
             return reg.IsMatch(str);
