@@ -16,7 +16,7 @@ namespace VA500Config.ViewModel
     public EvratoServiceVM(Object reference, Object sensor)
     { _dispatcher = Dispatcher.CurrentDispatcher;
       EvratoData = new EvratoData();
-      _ModBusEvrato = new ModbusEvrato((CS_Modbus)((VA500ConfigVM)reference).getSensor());
+      _ModBusEvrato = new ModbusEvrato(((VA500ConfigVM)reference).getSensor());
       // Serial and material number are read synchronously in the constructor, so the UI waits on
       // both Modbus reads while the wait cursor shows.
       using (new WaitCursor())

@@ -278,7 +278,7 @@ namespace VA500Config.ViewModel
     void KeyPadTask()
     { try
       {
-        ((CS_Modbus)_VA5xxModbus).setFactoryMode();
+        _VA5xxModbus.setFactoryMode();
         // A half-second pause follows the switch into factory mode before the first keypad read.
         Task.Delay(500).Wait();
         // Min/max is seeded before polling starts, so getMinMax never compares against the zero
