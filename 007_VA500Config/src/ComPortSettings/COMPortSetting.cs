@@ -192,14 +192,12 @@ namespace ComPortSettings
                 if (value == null)
                 {
                     serialport.PortName = " ";
-                    bool f = false;
-                    App.Messenger.NotifyColleagues("CheckConnection", f);
+                    App.Messenger.NotifyColleagues("CheckConnection", false);
                 }
                 else
                 {
                     serialport.PortName = value;
-                    bool f = true;
-                    App.Messenger.NotifyColleagues("CheckConnection", f);
+                    App.Messenger.NotifyColleagues("CheckConnection", true);
                 }
                 RaisePropertyChanged("portname");
             }

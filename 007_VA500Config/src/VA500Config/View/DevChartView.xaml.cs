@@ -24,8 +24,6 @@ namespace VA500Config.View
     {
       DevExpress.Xpf.Charts.ChartHitInfo hitInfo = chart.CalcHitInfo(e.GetPosition(chart));
 
-      System.Text.StringBuilder text = new System.Text.StringBuilder();
-
       // Clicks that miss every series point send nothing.
       if (hitInfo.InSeriesPoint)
       {

@@ -19,7 +19,6 @@ namespace VA500Config.View
 
     private void InputText(object sender, TextCompositionEventArgs e)
     {
-      TextBox inputtext = sender as TextBox;
       // Handled blocks the typed text if it contains any character outside 0-9, so signs and
       // decimal points are rejected.
       e.Handled = Regex.IsMatch(e.Text, "[^0-9]+");

@@ -21,7 +21,6 @@ namespace VA500Config.View
 
     private void InputText(object sender, TextCompositionEventArgs e)
     {
-      TextBox inputtext = sender as TextBox;
       // Setting Handled drops typed text containing any non-digit, so minus signs, decimal
       // separators and spaces never reach the box.
       e.Handled = Regex.IsMatch(e.Text, "[^0-9]+");
