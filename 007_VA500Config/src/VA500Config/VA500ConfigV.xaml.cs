@@ -21,9 +21,9 @@ namespace VA500Config
             App.Messenger.Register<object>("UpdateSensor", OpenSensorUpdateView);
         }
         #region Update View
-        private void OpenSensorUpdateView(object sensor)
+        private void OpenSensorUpdateView(object reference)
         {
-            SensorUpdateView view = new SensorUpdateView(sensor);
+            SensorUpdateView view = new SensorUpdateView(reference);
             view.ShowDialog();
         }
         #endregion

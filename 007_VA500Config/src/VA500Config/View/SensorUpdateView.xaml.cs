@@ -9,14 +9,14 @@ namespace VA500Config.View
   public partial class SensorUpdateView : Window
   {
     /// <summary>
-    /// The sensor object goes to SensorUpdateVM unchecked and untyped.
+    /// The reference object goes to SensorUpdateVM unchecked and untyped.
     /// </summary>
-    public SensorUpdateView(object sensor)
+    public SensorUpdateView(object reference)
     {
       InitializeComponent();
 
       // Set view model
-      DataContext = new SensorUpdateVM(sensor);
+      DataContext = new SensorUpdateVM(reference);
     }
   }
 }

@@ -9,11 +9,11 @@ namespace VA500Config.View
 	/// </summary>
 	public partial class UpdateLanguageView : Window
 	{
-		public UpdateLanguageView(object sensor)
+		public UpdateLanguageView(object reference)
 		{
 			InitializeComponent();
-            // The sensor argument must be a VA500ConfigVM, or the view model constructor throws.
-            this.DataContext = new UpdateLanguageVM(sensor);
+            // The reference argument must be a VA500ConfigVM, or the view model constructor throws.
+            this.DataContext = new UpdateLanguageVM(reference);
 		}
 	}
 }

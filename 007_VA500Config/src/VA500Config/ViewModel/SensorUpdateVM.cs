@@ -41,12 +41,12 @@ namespace VA500Config.ViewModel
 
         #region Constructor
         /// <summary>
-        /// sensor is the main window's VA500ConfigVM, sent with "UpdateSensor".
+        /// reference is the main window's VA500ConfigVM, sent with "UpdateSensor".
         /// </summary>
-        public SensorUpdateVM(object sensor)
+        public SensorUpdateVM(object reference)
         {
             _dispatcher = Dispatcher.CurrentDispatcher;
-            VA500ConfigVM configVM = (VA500ConfigVM)sensor;
+            VA500ConfigVM configVM = (VA500ConfigVM)reference;
             // An open port means the main window is connected by COM port, otherwise by Ethernet.
             if (configVM.serialPort.IsOpen)
                 _upload = new FirmwareUploadSerial(configVM.getSensor(), configVM.serialPort, _settings);
