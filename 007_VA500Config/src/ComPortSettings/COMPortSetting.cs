@@ -20,10 +20,10 @@ namespace ComPortSettings
         private bool _Enabled = true;
         #endregion Variables
         #region Constructor
-        public ComPortSetting(SerialPort serialpor)
+        public ComPortSetting(SerialPort serialPort)
         {
-            if (serialpor != null)
-                _serialport = serialpor;
+            if (serialPort != null)
+                _serialport = serialPort;
             else
                 _serialport = new SerialPort();
         }
@@ -50,7 +50,7 @@ namespace ComPortSettings
             }
         }
         #endregion
-        #region PartityName
+        #region ParityName
         public List<string> parityList
         {
             get
@@ -93,7 +93,7 @@ namespace ComPortSettings
                 RaisePropertyChanged("parityValue");
             }
         }
-        #endregion PartityName
+        #endregion ParityName
 
         #region StopBits
         public List<string> stopbitList
